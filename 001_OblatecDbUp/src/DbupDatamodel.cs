@@ -1,5 +1,5 @@
 using Oblatec.Core.DataAccess;
-using Oblatec.Core.DataAccess.Model.Datamodel;
+using static Oblatec.Core.DataAccess.Model.Datamodel;
 
 namespace Oblatec.DbUp
 {

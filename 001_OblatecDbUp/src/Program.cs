@@ -3,8 +3,7 @@ using Microsoft.Extensions.CommandLineUtils;
 using Oblatec.DbUp.Commands;
 using Oblatec.Core.DataAccess.Model;
 using Oblatec.Core.DataAccess;
-using Oblatec.Core.DataAccess.Model.Datamodel;
-using Oblatec.Core.Model;
+using static Oblatec.Core.DataAccess.Model.Datamodel;
 
 namespace Oblatec.DbUp
 {

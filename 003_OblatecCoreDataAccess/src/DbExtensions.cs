@@ -1,4 +1,4 @@
-using Oblatec.Core.DataAccess.Model.Datamodel;
+using static Oblatec.Core.DataAccess.Model.Datamodel;
 using System;
 using System.Collections.Generic;
 using System.Data;

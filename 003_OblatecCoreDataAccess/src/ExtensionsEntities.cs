@@ -1,8 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using Oblatec.Core.DataAccess.Entities;
-using Oblatec.Core.Diagnostics;
-using Oblatec.Core.Extensions;
 using Oblatec.Core.Infrastructure;
 using Oblatec.Core.DataAccess.Queries;
 using System.ComponentModel.DataAnnotations.Schema;

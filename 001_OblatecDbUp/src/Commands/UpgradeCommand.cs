@@ -4,7 +4,7 @@ using Oblatec.Core.DataAccess;
 using Oblatec.Core.DataAccess.Adapters;
 using Oblatec.Core.DataAccess.Model;
 using Oblatec.Core.DataAccess.Model.CodeGen;
-using Oblatec.Core.DataAccess.Model.Datamodel;
+using static Oblatec.Core.DataAccess.Model.Datamodel;
 using Oblatec.Core.Infrastructure;
 using System;
 using System.Linq;

@@ -11,7 +11,7 @@ using System.Text;
 
 namespace Oblatec.Core.DataAccess.OData
 {
-    public class ODataService : IODataService
+    public abstract class ODataService : IODataService
     {
         protected Datamodel _model;
         protected IDataAccessManager _dam;
@@ -84,5 +84,9 @@ namespace Oblatec.Core.DataAccess.OData
                 };
             }
         }
+
+        public abstract string GetRootAtomFeed(string hostname);
+
+        public abstract string GetEntitySetAtomFeed(string hostname, string view, IEnumerable<KeyValuePair<string, StringValues>> queryString = null);
     }
 }

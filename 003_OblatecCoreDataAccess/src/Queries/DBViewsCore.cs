@@ -3,6 +3,7 @@ using System.Text;
 using System.Linq;
 using Oblatec.Core.Infrastructure;
 using Oblatec.Core.DataAccess.Model;
+using Oblatec.Core.DataAccess.Entities;
 
 namespace Oblatec.Core.DataAccess.Queries
 {
@@ -81,14 +82,14 @@ GROUP: Core
                 part.Append(AddColumn(table, "Name"));
                 part.Append(AddColumn(table, "ExternalURI"));
                 part.Append(AddColumn(table, "ExternalID"));
-                // nameof only supplies the literal column name, such as "Type". Task is not
+                // nameof only supplies the literal column name, such as "Type". PrimaryEntity is not
                 // queried here.
-                part.Append(AddColumn(table, nameof(Task.Type)));
+                part.Append(AddColumn(table, nameof(PrimaryEntity.Type)));
                 part.Append(AddColumn(table, "Status"));
                 part.Append(AddColumn(table, "Description"));
-                part.Append(AddColumn(table, nameof(Task.DepartmentID)));
+                part.Append(AddColumn(table, nameof(PrimaryEntity.DepartmentID)));
                 // UserID has no NULL fallback, so a table missing it makes the whole view fail.
-                part.Append(nameof(Task.UserID) + " FROM " + table.FullName);
+                part.Append(nameof(PrimaryEntity.UserID) + " FROM " + table.FullName);
                 parts.Add(part.ToString());
             }
             // UNION, unlike UNION ALL, also removes duplicate rows across tables.

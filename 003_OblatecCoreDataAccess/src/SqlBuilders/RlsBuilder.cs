@@ -1,5 +1,3 @@
-using Oblatec.Core.Diagnostics;
-using Oblatec.Core.Extensions;
 using Oblatec.Core.DataAccess.Queries;
 using Oblatec.Core.Infrastructure;
 using System;

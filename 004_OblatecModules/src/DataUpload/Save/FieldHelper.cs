@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using Oblatec.Core.DataAccess;
-using Oblatec.Core.DataAccess.Model.Datamodel;
+using static Oblatec.Core.DataAccess.Model.Datamodel;
 using Oblatec.Core.DataAccess.Queries;
 using Newtonsoft.Json.Linq;
 

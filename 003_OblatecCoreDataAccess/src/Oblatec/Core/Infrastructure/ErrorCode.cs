@@ -14,6 +14,21 @@ namespace Oblatec.Core.Infrastructure
         NOT_AUTHORIZED = 5,
         NOT_FOUND = 6,
 
+        NotFound = NOT_FOUND,
+        Unauthorized = NOT_AUTHORIZED,
+
+        EntityNotFound = 7,
+        InvalidPermission = 8,
+        MissingParameters = 9,
+        InvalidInputFormat = 10,
+        FileMediaTypeNotSet = 11,
+        FileSubjectClassNotSet = 12,
+        FileSubjectIDNotSet = 13,
+        VALIDATION_ILLEGAL_VALUE = 14,
+        VALIDATION_REQUIRED_PROPERTY_MISSING = 15,
+        OBLATEC_PERMISSION_DENIED = 16,
+        REGULATED_ERROR_UPDATE_TEMPLATES = 17,
+
         /// <summary>
         /// Each E code equals 100000 plus its number, so E00031 is 100031.
         /// </summary>
