@@ -14,7 +14,7 @@ namespace Oblatec.DbUp
     {
             // Scripts are selected by embedded resource name, so generic scripts run for both
             // databases plus those under the SQLite prefix.
-            return DeployChanges.To.SQLiteDatabase(options.ConnectionString)
+            return DeployChanges.To.SqliteDatabase(options.ConnectionString)
               .WithScriptsEmbeddedInAssembly(GetAssembly(), filename => IsGeneric(filename) || filename.StartsWith("Ixvino.DbUp.Scripts.Sqlite"));
     }
 

@@ -169,7 +169,7 @@ namespace Oblatec.Core.DataAccess.Model
                     // column as it is.
                     if (!column.AllowNull && string.IsNullOrEmpty(column.UpgradeDefaultValue) && string.IsNullOrEmpty(column.DefaultValue))
                     {
-                        if (_adapter == null || 0 < (int)_adapter.ExecuteScalar("SELECT COUNT(*) FROM " + column.Table.FullName))
+                        if (_adapter == null || 0 < Convert.ToInt32(_adapter.ExecuteScalar("SELECT COUNT(*) FROM " + column.Table.FullName)))
                             Errors.Add("New NOT NULL columns must set a Default or UpgradeDefault value in the datamodel for column: " + column.Name + " in table: " + column.Table.FullName);
                     }
 

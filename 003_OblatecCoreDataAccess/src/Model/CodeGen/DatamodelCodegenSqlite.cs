@@ -154,6 +154,8 @@ CREATE TABLE IF NOT EXISTS AspNetUserRoles(
             var sql = new StringBuilder();
             foreach (var table in tables.Where(t => t.DoAudit))
             {
+                sql.AppendLine($@"DROP TRIGGER IF EXISTS {table.FullName}_Insert;");
+                sql.AppendLine($@"DROP TRIGGER IF EXISTS {table.FullName}_Update;");
                 sql.AppendLine($@"CREATE TRIGGER IF NOT EXISTS {table.FullName}_Insert AFTER INSERT ON {table.FullName} BEGIN");
                 sql.AppendLine($@"INSERT INTO _Audit_{table.FullName} (AuditOP, {string.Join(", ", table.Columns.Select(c => c.Name))})");
                 sql.AppendLine($@"VALUES ('I', {string.Join(", ", table.Columns.Select(c => "new." + c.Name))});");
@@ -235,7 +237,8 @@ CREATE TABLE IF NOT EXISTS AspNetUserRoles(
 
                 // The audit copy gets the column with no NOT NULL or default, matching how
                 // GenerateAuditTables declares audit columns.
-                sb.AppendLine($"ALTER TABLE _Audit_{column.Table.FullName} ADD COLUMN {column.Name} {column.SqliteType};");
+                if (column.Table.DoAudit)
+                    sb.AppendLine($"ALTER TABLE _Audit_{column.Table.FullName} ADD COLUMN {column.Name} {column.SqliteType};");
                 sb.AppendLine($"COMMIT;");
             }
 
@@ -287,6 +290,8 @@ CREATE TABLE IF NOT EXISTS AspNetUserRoles(
             // SQLite cannot change a column in place, so the table is renamed, recreated from the
             // model under its old name, refilled with the same column list, and the renamed copy
             // dropped.
+            // The legacy rename leaves the views reading the table by its name, not by tmp_.
+            sql.AppendLine("PRAGMA legacy_alter_table = ON;");
             sql.AppendLine($@"ALTER TABLE {column.Table.FullName} RENAME TO tmp_{column.Table.FullName};");
             sql.AppendLine(GenerateTables(new List<Datamodel.Table> { column.Table }));
 

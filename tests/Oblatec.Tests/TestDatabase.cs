@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using Microsoft.Data.Sqlite;
+using Oblatec.Core.DataAccess.Model;
+using Oblatec.Core.Infrastructure;
+using Oblatec.DbUp;
+using Oblatec.DbUp.Commands;
+
+namespace Oblatec.Tests
+{
+    /// <summary>
+    /// A SQLite file of its own, made by the migration tool's new-db command.
+    /// </summary>
+    public class UserAccessor : ICurrentUserAccessor
+    {
+        public UserAccessor(CurrentUser user)
+        {
+            CurrentUser = user;
+        }
+
+        public CurrentUser CurrentUser { get; set; }
+    }
+
+    public sealed class TestDatabase : IDisposable
+    {
+        public string Path { get; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "oblatec-" + Guid.NewGuid().ToString("N") + ".db");
+
+        public string ConnectionString => "Data Source=" + Path;
+
+        public static TestDatabase Create(Datamodel model = null)
+        {
+            var db = new TestDatabase();
+            new NewDbCommand(db.Options(model)).Execute();
+            return db;
+        }
+
+        public Options Options(Datamodel model = null)
+        {
+            return new Options(ConnectionString, "SQLITE", null, null, false, null, model);
+        }
+
+        public CurrentUser Admin { get; } = new CurrentUser { ID = "ADMIN", DepartmentID = "D1", IsAdmin = true };
+
+        public OblatecSettings Settings()
+        {
+            return new OblatecSettings { ConnectionString = ConnectionString, Database = new OblatecSettings.DatabaseSettings { DBMS = "SQLITE" } };
+        }
+
+        public object Scalar(string sql)
+        {
+            using (var connection = new SqliteConnection(ConnectionString))
+            {
+                connection.Open();
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = sql;
+                    return command.ExecuteScalar();
+                }
+            }
+        }
+
+        public long Count(string sql) => Convert.ToInt64(Scalar(sql));
+
+        public void Dispose()
+        {
+            SqliteConnection.ClearAllPools();
+            File.Delete(Path);
+        }
+    }
+}
