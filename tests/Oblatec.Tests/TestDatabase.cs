@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.Data.Sqlite;
+using Oblatec.Core.DataAccess.Managers;
 using Oblatec.Core.DataAccess.Model;
 using Oblatec.Core.Infrastructure;
 using Oblatec.DbUp;
@@ -44,6 +45,13 @@ namespace Oblatec.Tests
         public OblatecSettings Settings()
         {
             return new OblatecSettings { ConnectionString = ConnectionString, Database = new OblatecSettings.DatabaseSettings { DBMS = "SQLITE" } };
+        }
+
+        public Datamodel Model { get; } = DbupDatamodel.DbupModel;
+
+        public SqliteDataAccessManager Manager(CurrentUser user = null)
+        {
+            return new SqliteDataAccessManager(null, Model, Settings(), new UserAccessor(user ?? Admin));
         }
 
         public object Scalar(string sql)

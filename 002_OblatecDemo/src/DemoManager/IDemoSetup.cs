@@ -11,7 +11,7 @@ namespace Oblatec.Demo.DemoManager
     /// A demo module that fills a freshly reset database with its own sample entities, using the
     /// data access, model and settings it is given.
     /// </summary>
-    interface IDemoSetup
+    public interface IDemoSetup
     {
        void InitializeDatabase(IDataAccessManager dam, Datamodel model, IoCFactory ioc, ICurrentUserAccessor currentUserAccessor, SettingsRepository settings);
     }

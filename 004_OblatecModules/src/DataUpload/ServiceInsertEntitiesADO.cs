@@ -1,4 +1,5 @@
 using Oblatec.Core.Infrastructure;
+using Oblatec.Core.Registry;
 using System;
 using System.Collections.Generic;
 using Oblatec.Core.DataAccess.Managers;

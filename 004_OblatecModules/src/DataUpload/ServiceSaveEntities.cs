@@ -155,7 +155,7 @@ namespace Oblatec.Modules.DataUpload
                 var table = _model.FindTable(className);
                 if (!table.IsEntity) throw new UserMessageException("Cannot insert into: " + table.FullName);
 
-                var entity = new DynamicEntity(table, DynamicEntity.EntityState.Unchanged) { ID = id };
+                var entity = new DynamicEntity(table, DynamicEntity.EntityState.Query) { ID = id };
                 entities.Add(entity);
                 entitiesJson.Add(entity, entityJson);
 
@@ -239,7 +239,7 @@ namespace Oblatec.Modules.DataUpload
 
         public DynamicEntity GenerateInsert(DynamicEntity entity, JObject json = null)
         {
-            entity.State = DynamicEntity.EntityState.New;
+            entity.State = DynamicEntity.EntityState.Insert;
 
             CheckInsertPermissions(entity.Table);
 
@@ -287,7 +287,7 @@ namespace Oblatec.Modules.DataUpload
 
         private DynamicEntity GenerateUpdate(DynamicEntity entity, DynamicEntity dbEntity, JObject json)
         {
-            entity.State = DynamicEntity.EntityState.Modified;
+            entity.State = DynamicEntity.EntityState.Update;
 
             CheckUpdatePermissions(entity, dbEntity);
 
@@ -363,7 +363,7 @@ namespace Oblatec.Modules.DataUpload
                 if (!string.IsNullOrEmpty(column?.ForeignKeyTo) && !string.IsNullOrEmpty(fieldValue.Value<string>()) && fieldValue.Value<string>().StartsWith("?"))
                 {
                     var refAlias = "#" + column.Name + _idCounter++;
-                    _lookups.Add(refAlias, new DynamicEntity(_model.FindTable(column.ForeignKeyTo), DynamicEntity.EntityState.Unchanged)
+                    _lookups.Add(refAlias, new DynamicEntity(_model.FindTable(column.ForeignKeyTo), DynamicEntity.EntityState.Query)
                     {
                         {"Name", fieldValue.Value<string>().Substring(1)}
                     });
@@ -377,7 +377,7 @@ namespace Oblatec.Modules.DataUpload
                 // On update, a field whose value matches the stored value (by equality or by
                 // string form, so 5 and "5" count as equal) is dropped, and so is any name with no
                 // column. Only real changes reach UpdateEntities.
-                if (entity.State == DynamicEntity.EntityState.Modified && (dbValue != null && value != null && dbValue.ToString().Equals(value.ToString()) || value == dbValue || column == null)) continue;
+                if (entity.State == DynamicEntity.EntityState.Update && (dbValue != null && value != null && dbValue.ToString().Equals(value.ToString()) || value == dbValue || column == null)) continue;
 
                 if (column != null) entity.Add(fieldName, value);
             }
@@ -400,7 +400,7 @@ namespace Oblatec.Modules.DataUpload
                     // check.
                     if (alias?.Value<string>()?[0] != '#' || eClassName == null) throw new UserMessageException(ErrorCode.VALIDATION_REQUIRED_PROPERTY_MISSING, "alias and eClass must be set, and alias must start with a '#' in lookup: " + lookupDefinition);
 
-                    var lookupEntity = new DynamicEntity(_model.FindTable(eClassName.Value<string>()), DynamicEntity.EntityState.Unchanged);
+                    var lookupEntity = new DynamicEntity(_model.FindTable(eClassName.Value<string>()), DynamicEntity.EntityState.Query);
                     foreach (var fieldPair in lookupDefinition)
                     {
                         if (fieldPair.Key.Equals("alias", StringComparison.InvariantCultureIgnoreCase) || fieldPair.Key.Equals("eClass", StringComparison.InvariantCultureIgnoreCase)) continue;

@@ -43,9 +43,9 @@ namespace Oblatec.Modules.DataUpload.Save {
       // On update, only fields sent in the payload as null fail, because absent fields keep their
       // stored value. On insert, a field fails when it is absent or null and its column has no
       // default value.
-      if (entity.State == DynamicEntity.EntityState.Updated) {
+      if (entity.State == DynamicEntity.EntityState.Update) {
         missingFields = missingFields.Where(c => entity.HasField(c.Name) && entity.Value(c.Name) == null);
-      } else if (entity.State == DynamicEntity.EntityState.Inserted) {
+      } else if (entity.State == DynamicEntity.EntityState.Insert) {
         missingFields = missingFields.Where(c => string.IsNullOrEmpty(c.DefaultValue) && (!entity.HasField(c.Name) || entity.Value(c.Name) == null));
       }
 
