@@ -135,9 +135,9 @@ namespace Oblatec.Core.DataAccess.Adapters
 
                 if (column.ClrType == "DateTime" && value is string)
                 {
-                    // Text that matches neither date pattern gives null, and reading Value on that
-                    // null throws.
-                    return GetDateTimeFromString((string)value).Value;
+                    // Text that matches neither pattern, such as a bare date or ISO text with a T, is
+                    // parsed as it stands.
+                    return GetDateTimeFromString((string)value) ?? DateTime.Parse((string)value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind);
                 }
             }
 

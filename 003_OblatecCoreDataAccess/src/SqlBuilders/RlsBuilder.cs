@@ -54,6 +54,9 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
             _conditions.AddRange(conditions);
             // Custom rules run last because some branches clear or rewrite the generic conditions.
             AddCustomRules();
+            // No scope of the view reaches this user.
+            if (!_acl.Any())
+                throw new UserMessageException(ErrorCode.NOT_AUTHORIZED, "View " + _view.Name + " is inaccessible: requires admin rights", "");
         }
 
         public List<string> GetACL()
@@ -133,7 +136,8 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
                 {
                     conditions.Add("acl.Scope = 'User' AND ent." + col.Name + " = @RlsUser");
                 }
-                conditions.Add("acl.Scope = 'User' AND ent.UserID = acl.UserID");
+                if (view.Columns.ContainsName("UserID"))
+                    conditions.Add("acl.Scope = 'User' AND ent.UserID = acl.UserID");
             }
 
             // A global model setting of "R" or "W" opens the All scope even if the view does not

@@ -50,7 +50,7 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
 
             string select = "SELECT" + (_query.IsDistinct ? " DISTINCT " : " ") + "COUNT(*)";
 
-            return (GenerateFromJoinWhere(select), _parameters);
+            return (GenerateFromJoinWhere(select, true), _parameters);
         }
 
         public (string Sql, List<object> Parameters) GenerateDelete(object id, string entityClass)
@@ -149,7 +149,7 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
                 {
                     selectColumns = string.Join(", ", columns.Select(x => x.IsAlwaysVisible
                                                                               ? "ent." + x.Name
-                                                                              : $"CASE WHEN EXISTS(SELECT * FROM accessTypes WHERE accessType <> 'None') THEN ent.{x.Name} ELSE NULL END AS {x.Name}"));
+                                                                              : $"CASE WHEN EXISTS(SELECT * FROM accessTypes WHERE accessTypes.ID = ent.{IdColumn} AND accessType <> 'None') THEN ent.{x.Name} ELSE NULL END AS {x.Name}"));
                 }
                 else
                 {
@@ -175,7 +175,12 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
             return "FROM " + _query.View.FullName + " ent";
         }
 
-        private string GenerateFromJoinWhere(string select)
+        /// <summary>
+        /// The column that ties a row to its access types: the first column of the view.
+        /// </summary>
+        private string IdColumn => _query.View.Columns.FirstOrDefault(c => c.Name.ToUpperInvariant() == "ID" || true).Name;
+
+        private string GenerateFromJoinWhere(string select, bool count = false)
         {
             StringBuilder sql = new StringBuilder();
 
@@ -203,7 +208,7 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
                 customWhere.Append("xref.ToID = ");
                 AddParameter("XRefToID", _query.XRefToID, customWhere);
             }
-            if(!string.IsNullOrEmpty(_query.XRefType))
+            if(!string.IsNullOrEmpty(_query.XRefType) && customWhere.Length > 0)
             {
                 customWhere.Append(" AND xref.Type = ");
                 AddParameter("XRefType", _query.XRefType, customWhere);
@@ -230,7 +235,7 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
 
             // Find the column name for the "ID" column
             // These are used below to format the ACL and EntAccessType stuff
-            string idColumn = _query.View.Columns.FirstOrDefault(c => c.Name.ToUpperInvariant() == "ID" || true).Name;
+            string idColumn = IdColumn;
 
             // Add the ACL table
             sql.AppendLine($"), accessTypes AS (SELECT acl.AccessType, ent.{idColumn} AS ID FROM acl,");
@@ -248,12 +253,15 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
             sql.AppendLine(select);
 
             // Add the EntAccessType column logic
-             sql.AppendLine(@",
+            if(!count)
+            {
+             sql.AppendLine($@",
 CASE 
-    WHEN EXISTS(SELECT * FROM accessTypes WHERE AccessType = 'Write') THEN 'Write'
-    WHEN EXISTS(SELECT * FROM accessTypes WHERE AccessType = 'Read') THEN 'Read'
+    WHEN EXISTS(SELECT * FROM accessTypes WHERE accessTypes.ID = ent.{idColumn} AND AccessType = 'Write') THEN 'Write'
+    WHEN EXISTS(SELECT * FROM accessTypes WHERE accessTypes.ID = ent.{idColumn} AND AccessType = 'Read') THEN 'Read'
     ELSE 'None'
 END AS AccessType");
+            }
 
             sql.AppendLine("FROM ent");
 
@@ -261,6 +269,12 @@ END AS AccessType");
             if(!string.IsNullOrEmpty(customJoins))
             {
                 sql.AppendLine(customJoins);
+            }
+
+            // The total counts only the rows that the result shows.
+            if(count && !_query.IncludeRedacted)
+            {
+                sql.AppendLine($"WHERE EXISTS(SELECT * FROM accessTypes WHERE accessTypes.ID = ent.{idColumn} AND AccessType <> 'None')");
             }
 
             return sql.ToString();

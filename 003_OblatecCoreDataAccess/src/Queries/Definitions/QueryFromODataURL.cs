@@ -24,7 +24,7 @@ namespace Oblatec.Core.DataAccess.Queries.Definitions {
         /// Matches "field op value": group 2 is the operator word, lowercased later, and
         /// surrounding quotes are optional on the value.
         /// </summary>
-        private static readonly Regex filterRegex = new Regex(@"(.*)\s+(\w+)\s+'?(.+[^'])'?");
+        private static readonly Regex filterRegex = new Regex(@"(.*)\s+(\w+)\s+'?(.*?)'?$");
         /// <summary>
         /// Checked before the general pattern, which would also match "x in (...)" with "in" as the
         /// operator.
