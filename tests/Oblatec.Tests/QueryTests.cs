@@ -84,8 +84,9 @@ namespace Oblatec.Tests
                 var access = AccessByName(data.Query(new QueryFromJSON(data.Db.Model, "Experiment", null, null), data.User));
                 Assert.Equal(new Dictionary<string, string> { { "E1", "Write" }, { "E3", "Read" } }, access);
 
-                var filtered = data.Query(new QueryFromJSON(data.Db.Model, "Experiment", JObject.Parse("{ filters: [ { field: 'studyNo', operator: 'eq', value: 'ST-3' } ] }"), null), data.User);
+                var filtered = data.Query(new QueryFromJSON(data.Db.Model, "Experiment", JObject.Parse("{ filters: [ { field: 'studyNo', op: 'eq', value: 'ST-3' } ] }"), null), data.User);
                 Assert.Equal("E3", filtered.Rows.Single().Value<string>("name"));
+                Assert.Equal(3, data.Query(new QueryFromJSON(data.Db.Model, "Experiment", null, null) { XRefType = "Uses" }).Total);
             }
         }
 
@@ -155,6 +156,113 @@ namespace Oblatec.Tests
                 var projects = data.Query(new QuerySuggestFieldValues(data.Db.Model, "MessageThread", "ProjectID", "lph"));
                 Assert.Equal(data.IDs["Alpha"], projects.Rows.Single().Value<string>("value"));
                 Assert.Equal("Alpha", projects.Rows.Single().Value<string>("name"));
+            }
+        }
+
+        [Fact]
+        public void FetchEntityBringsItsRelationsAndDeletesAreAudited()
+        {
+            using (var data = new LabData())
+            {
+                var s1 = data.IDs["S1"];
+                var saved = new ServiceSaveEntities(data.Db.Manager(), data.Db.Model, new UserAccessor(data.Db.Admin), new SettingsRepository(data.Db.Settings())).Save(JObject.Parse(@"{ entities: [
+                    { eClass: 'Sample', name: 'S1a', format: 'Tube', parentID: '" + s1 + @"' },
+                    { eClass: 'Step', id: '#step', name: 'Dilute', experimentID: '" + data.IDs["E1"] + @"' },
+                    { eClass: 'AuditEvent', subjectID: '" + s1 + @"', subjectClass: 'Sample', report: 'Checked' },
+                    { eClass: 'Sample', id: '" + s1 + @"', files: [ { name: 'a.txt', mediaType: 'text/plain', content: 'aGk=' } ] } ] }"));
+                var stepID = saved.Single(e => e.Table.Name == "Step").ID;
+                using (var context = data.Db.Manager().CreateEFContext())
+                {
+                    context.StepInputs.Add(new StepInput { StepID = stepID, EntityID = s1, EntityClass = "Sample" });
+                    context.XRefs.Add(new XRef { Type = "Uses", FromID = data.IDs["E1"], FromClass = "Experiment", ToID = s1, ToClass = "Sample" });
+                    context.SaveChanges();
+                }
+
+                using (var adapter = data.Adapter(data.User))
+                {
+                    var entity = adapter.FetchEntity(s1, "Sample");
+                    Assert.Equal("Write", entity.Value<string>("accessType"));
+                    Assert.Equal("a.txt", entity.GetList("files").Single().Value<string>("name"));
+                    Assert.Equal("Checked", entity.GetList("auditEvents").Single().Value<string>("report"));
+                    Assert.Equal("Uses", entity.GetList("xRefs").Single().Value<string>("type"));
+                    Assert.Equal(stepID, entity.GetList("usedIn").Single().Value<string>("id"));
+                    Assert.Equal(data.IDs["S1"], entity.GetList("children").Single().Value<string>("parentID"));
+                    Assert.True(adapter.CanEdit(data.IDs["E1"], "Experiment"));
+                    Assert.False(adapter.CanEdit(data.IDs["E3"], "Experiment"));
+                }
+
+                using (var adapter = data.Adapter())
+                {
+                    adapter.DeleteEntity(data.IDs["E2"], "Experiment");
+                    adapter.DeleteAssociatedRecord((long)data.Db.Scalar("SELECT ID FROM Core_XRef"), "XRef");
+                }
+                Assert.Equal(0, data.Db.Count("SELECT COUNT(*) FROM Core_XRef") + data.Db.Count("SELECT COUNT(*) FROM WFM_Experiment WHERE Name = 'E2'"));
+                Assert.Equal("ADMIN", data.Db.Scalar("SELECT ModifiedBy FROM _Audit_Core_XRef WHERE AuditOp = 'D'"));
+                var trail = data.Query(new QueryFromJSON(data.Db.Model, "AuditTrailExperiments", JObject.Parse("{ filters: [ { field: 'AuditOp', value: 'D' } ] }"), null)).Rows.Single();
+                Assert.Equal(DateTime.UtcNow.Date, trail.Value<DateTime>("modifiedDate"));
+            }
+        }
+
+        [Fact]
+        public void EntityIndexSearchFindsNamesAndAttributes()
+        {
+            using (var data = new LabData())
+            using (var adapter = data.Adapter())
+            {
+                Assert.Equal(data.IDs["S2"], adapter.ExecuteEntityIndexQuery("S2").Rows.Single().Value<string>("id"));
+                var byStudy = adapter.ExecuteEntityIndexQuery("ST-3").Rows.Single();
+                Assert.Equal(data.IDs["E3"], byStudy.Value<string>("id"));
+                Assert.Equal("Experiment", byStudy.Value<string>("eClass"));
+            }
+        }
+
+        [Fact]
+        public void DatasetQueriesResolveScopesXRefsAndIncludes()
+        {
+            using (var data = new LabData())
+            {
+                var e1 = data.IDs["E1"];
+                new ServiceSaveEntities(data.Db.Manager(), data.Db.Model, new UserAccessor(data.Db.Admin), new SettingsRepository(data.Db.Settings())).Save(JObject.Parse(@"{ entities: [
+                    { eClass: 'Step', name: 'Active', experimentID: '" + e1 + @"' },
+                    { eClass: 'Step', name: 'Gone', status: 'Discarded', experimentID: '" + e1 + @"' },
+                    { eClass: 'Note', name: 'N', subjectID: '" + e1 + @"', subjectClass: 'Experiment', content: 'done' } ] }"));
+                using (var context = data.Db.Manager().CreateEFContext())
+                {
+                    context.XRefs.Add(new XRef { Type = "Uses", FromID = e1, FromClass = "Experiment", ToID = data.IDs["S2"], ToClass = "Sample" });
+                    context.XRefs.Add(new XRef { Type = "Other", FromID = e1, FromClass = "Experiment", ToID = data.IDs["S1"], ToClass = "Sample" });
+                    context.SaveChanges();
+                }
+
+                using (var runner = new DatasetQueryRunner(data.Db.Manager(data.User), data.Db.Model))
+                {
+                    var result = runner.Execute(JArray.Parse(@"[
+                        { alias: 'exp', eClass: 'Experiment', filters: [ { field: 'name', value: 'E1' } ], include: [ 'notes' ],
+                          queries: [ { alias: 'used', eClass: 'Sample', xref: { from: '$parent.id', type: 'Uses' } } ] },
+                        { collection: 'steps', eClass: 'Step', filters: [ { field: 'experimentID', value: '$exp.id' } ] } ]"));
+
+                    var exp = (DynamicEntity)result["exp"];
+                    Assert.Equal("done", exp.GetList("notes").Single().Value<string>("content"));
+                    var used = (DynamicEntity)((Dictionary<string, object>)exp["Detail"])["used"];
+                    Assert.Equal("S2", used.Value<string>("name"));
+                    Assert.Equal("Active", ((List<DynamicEntity>)result["steps"]).Single().Value<string>("name"));
+                    Assert.Contains("Undefined alias: nope", Assert.Throws<UserMessageException>(() => runner.Execute(JArray.Parse("[ { collection: 'c', eClass: 'Step', filters: [ { field: 'id', value: '$nope.id' } ] } ]"))).Message);
+                }
+            }
+        }
+
+        [Fact]
+        public void ODataServiceGivesMetadataFeedsAndSets()
+        {
+            using (var data = new LabData())
+            {
+                var service = new ODataV3Service(data.Db.Model, data.Db.Manager());
+                Assert.Contains("<EntityType Name=\"StorageItem\">", service.GetMetadataEDMX());
+                Assert.Contains(service.GetRoot().Value, v => (string)v["name"] == "StorageItem");
+                var set = service.GetEntitySet("StorageItem", LabData.Url("$filter", "Name eq 'S1'"));
+                Assert.Equal("S1", set.Value.Single()["Name"]);
+                Assert.Contains("StorageItem", service.GetRootAtomFeed("http://localhost"));
+                var feed = service.GetEntitySetAtomFeed("http://localhost", "StorageItem", LabData.Url("$orderby", "Name"));
+                Assert.True(feed.IndexOf(">S1<") > 0 && feed.IndexOf(">S1<") < feed.IndexOf(">S2<"));
             }
         }
     }
