@@ -60,7 +60,7 @@ namespace Oblatec.Modules.Manager
                         }
                     }
 
-                    newRoles.AddRange(projectIDs.Where(p => !user.RoleAccessMatrix.Any(r => r.ProjectID == p)).Select(p => new RoleAccessMatrix
+                    newRoles.AddRange(projectIDs.Where(p => !user.RoleAccessMatrix.Any(r => r.Role == roleName && r.ProjectID == p)).Select(p => new RoleAccessMatrix
                     {
                         Role = roleName,
                         UserID = userID,
@@ -80,7 +80,7 @@ namespace Oblatec.Modules.Manager
                     }
                 }
 
-                newRoles.AddRange(departmentIDs.Where(d => !user.RoleAccessMatrix.Any(r => r.DepartmentID == d)).Select(d => new RoleAccessMatrix {
+                newRoles.AddRange(departmentIDs.Where(d => !user.RoleAccessMatrix.Any(r => r.Role == roleName && r.DepartmentID == d)).Select(d => new RoleAccessMatrix {
                     Role = roleName,
                     UserID = userID,
                     DepartmentID = d
@@ -138,7 +138,7 @@ namespace Oblatec.Modules.Manager
 
                     using (var adapter = _dam.CreateAdapter())
                     {
-                        foreach (var role in user.RoleAccessMatrix.Where(r => projectIDs.Any(p => p == r.ProjectID)))
+                        foreach (var role in user.RoleAccessMatrix.Where(r => r.Role.Equals(roleName, System.StringComparison.InvariantCultureIgnoreCase) && projectIDs.Any(p => p == r.ProjectID)))
                         {
                             adapter.DeleteAssociatedRecord(role.ID, "RoleAccessMatrix");
                         }
@@ -159,7 +159,7 @@ namespace Oblatec.Modules.Manager
 
                     using (var adapter = _dam.CreateAdapter())
                     {
-                        foreach (var role in user.RoleAccessMatrix.Where(r => departmentIDs.Any(d => d == r.DepartmentID)))
+                        foreach (var role in user.RoleAccessMatrix.Where(r => r.Role.Equals(roleName, System.StringComparison.InvariantCultureIgnoreCase) && departmentIDs.Any(d => d == r.DepartmentID)))
                         {
                             adapter.DeleteAssociatedRecord(role.ID, "RoleAccessMatrix");
                         }

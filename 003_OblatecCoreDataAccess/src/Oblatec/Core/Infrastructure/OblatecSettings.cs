@@ -14,6 +14,11 @@ namespace Oblatec.Core.Infrastructure
 
         public MailSettings Mail { get; set; } = new MailSettings();
 
+        /// <summary>
+        /// Where MessageSender posts text messages.
+        /// </summary>
+        public string SmsGatewayURL { get; set; } = "https://api.twilio.com/2010-04-01/Accounts/TWILIO-ACCOUNT-SID/SMS/Messages.json";
+
         private string _connectionString;
         public string ConnectionString { get { return _connectionString ?? Database.ConnectionString; } set { _connectionString = value; } }
 

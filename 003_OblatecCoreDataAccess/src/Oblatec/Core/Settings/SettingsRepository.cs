@@ -26,5 +26,10 @@ namespace Oblatec.Core.Settings
         {
             return string.IsNullOrEmpty(_settings.Mail?.Server) ? null : _settings.Mail;
         }
+
+        public string GetSmsGatewayURL()
+        {
+            return _settings.SmsGatewayURL;
+        }
     }
 }

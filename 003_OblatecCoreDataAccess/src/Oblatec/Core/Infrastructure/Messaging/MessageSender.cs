@@ -60,7 +60,7 @@ namespace Oblatec.Core.Infrastructure.Messaging
             string accountSid = "TWILIO-ACCOUNT-SID";
             string authToken = "TWILIO-AUTH-TOKEN";
 
-            string uri = $"https://api.twilio.com/2010-04-01/Accounts/{accountSid}/SMS/Messages.json";
+            string uri = _settings.GetSmsGatewayURL();
 
             var request = WebRequest.Create(uri);
             request.Method = WebRequestMethods.Http.Post;

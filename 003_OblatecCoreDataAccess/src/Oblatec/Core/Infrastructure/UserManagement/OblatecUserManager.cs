@@ -103,6 +103,7 @@ namespace Oblatec.Core.Infrastructure.UserManagement
                 db.Users.Add(user);
                 CreateDepartmentIfNotExists(db, user.DepartmentID);
                 db.SaveChanges();
+                RefreshProperties(user, db);
 
                 var users = GetCachedList();
                 users.Add(user);
@@ -236,9 +237,9 @@ namespace Oblatec.Core.Infrastructure.UserManagement
                 foreach (var userId in userIds)
                 {
                     var u = users.FirstOrDefault(x => x.ID.Equals(userId, System.StringComparison.InvariantCultureIgnoreCase));
-                    users.Remove(u);
-                    var user = db.Users.FirstOrDefault(x => x.ID.Equals(userId, System.StringComparison.InvariantCultureIgnoreCase));
+                    var user = db.Users.FirstOrDefault(x => x.ID == userId.ToUpperInvariant());
                     RefreshProperties(user, db);
+                    users.Remove(u);
                     result.Add(user);
                     users.Add(user);
                 }
@@ -251,8 +252,9 @@ namespace Oblatec.Core.Infrastructure.UserManagement
         {
             user.RoleAccessMatrix = db.RoleAccessMatrix.Where(r => r.UserID == user.ID).ToList();
             user.DeptAccessMatrix = db.DeptAccessMatrix.Where(r => r.UserID == user.ID).ToList();
+            var accessDepartmentIDs = user.DeptAccessMatrix.Select(d => d.DepartmentID).ToList();
             user.ProjectAccessMatrix = db.ProjectAccessMatrix.Where(r => r.UserID == user.ID || r.DepartmentID == user.DepartmentID ||
-                                                                         user.DeptAccessMatrix.Any(d => d.DepartmentID == user.DepartmentID)).ToList();
+                                                                         accessDepartmentIDs.Contains(r.DepartmentID)).ToList();
             user.RefreshProperties();
             var rolesString = string.Join(";#;", user.RolesMatrix.Select(r => r.Role));
             if ((user.RolesMatrix.Any() && string.IsNullOrEmpty(user.Roles)) || !rolesString.Equals(user.Roles))
