@@ -29,6 +29,13 @@ namespace Oblatec.Core.DataAccess.Adapters
         public override List<CreatedIDs> CreateIDs(List<CreatedIDs> requests)
         {
             var results = new List<CreatedIDs>();
+            // Outside a transaction of the caller's, the reads and updates get one of their own,
+            // so that no other connection reads a sequence between them.
+            var ownTransaction = Transaction == null;
+            if (ownTransaction)
+            {
+                BeginTransaction();
+            }
 
             foreach (var request in requests)
             {
@@ -53,6 +60,10 @@ namespace Oblatec.Core.DataAccess.Adapters
                 results.Add(result);
             }
 
+            if (ownTransaction)
+            {
+                CommitTransaction();
+            }
             return results;
         }
 

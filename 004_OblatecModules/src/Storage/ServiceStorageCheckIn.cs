@@ -63,6 +63,7 @@ namespace Oblatec.Modules.Storage
 					else
 					{
 						var entity = dc.Plates.Single(p => p.ID == item.SubjectID);
+						entity.LocationID = _locationID;
 					}
 					item.TransactionID = tran.ID;
 					_rows.Add(item);

@@ -65,6 +65,9 @@ namespace Oblatec.Modules.Storage
 					else
 					{
 						var entity = dc.Plates.Single(p => p.ID == item.SubjectID);
+						if (!string.IsNullOrWhiteSpace(entity.LocationID))
+							tran.LocationID = entity.LocationID;
+						entity.LocationID = null;
 					}
 					item.TransactionID = tran.ID;
 					_rows.Add(item);

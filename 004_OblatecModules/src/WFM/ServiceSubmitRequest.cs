@@ -68,7 +68,7 @@ namespace Oblatec.Modules.WFM
 					FromID = req.ID,
 					ToClass = "Collection",
 					ToID = coll.ID,
-					Type = "RequestPayload"
+					Type = "Payload"
 				});
 
 				var sortIdx = 0;
