@@ -129,5 +129,26 @@ namespace Oblatec.Tests
             Assert.Contains("CREATE VIEW Core_V_Entity", sql);
             Assert.DoesNotContain("_Audit_", sql);
         }
+
+        [Fact]
+        public void ExampleRunsTheDemoAndPrintsItsMethodsAndSample()
+        {
+            using (var db = new TestDatabase())
+            {
+                var output = new StringWriter();
+                var console = Console.Out;
+                Console.SetOut(output);
+                try
+                {
+                    Oblatec.Example.Program.Main(new[] { db.Path });
+                }
+                finally
+                {
+                    Console.SetOut(console);
+                }
+                Assert.Contains("ME0001, ActivityAssayHZY, Assay", output.ToString());
+                Assert.Contains("<d:Name m:type=\"Edm.String\">Example sample</d:Name>", output.ToString());
+            }
+        }
     }
 }
