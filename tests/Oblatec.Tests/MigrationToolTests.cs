@@ -122,11 +122,14 @@ namespace Oblatec.Tests
             var model = DbupDatamodel.DbupModel;
             var sql = new DatamodelCodegenSqlServer(new OblatecSettings()).InitializeDatabase(model);
 
-            Assert.Contains("CREATE TABLE PnS_Sample(", sql);
+            Assert.Contains("CREATE TABLE PnS_Sample(\r\nID VARCHAR(30) NOT NULL PRIMARY KEY,", sql);
+            Assert.Contains("CREATE TABLE Core_XRef(\r\nID BIGINT NOT NULL PRIMARY KEY IDENTITY(1,1),", sql);
             Assert.Contains("CREATE TABLE Audit.PnS_Sample(", sql);
-            Assert.Contains("TRIGGER", sql);
-            Assert.Contains("'SampleID'", sql);
-            Assert.Contains("CREATE VIEW Core_V_Entity", sql);
+            Assert.DoesNotContain("CREATE TABLE Audit.Core_Sequence(", sql);
+            Assert.Contains("CREATE TRIGGER PnS_Sample_Update ON PnS_Sample FOR UPDATE AS", sql);
+            Assert.Contains("INSERT INTO Core_Sequence (ID, Prefix, NextValue, MinDigits) VALUES ('SampleID', 'S', 1, 4)", sql);
+            Assert.Contains("CREATE VIEW Core_V_Entity AS", sql);
+            Assert.Contains("JOIN Audit.Core_File f ON", sql);
             Assert.DoesNotContain("_Audit_", sql);
         }
 

@@ -91,6 +91,7 @@ namespace Oblatec.Tests
                 Assert.Contains("too large: Barcode", Assert.Throws<UserMessageException>(() => Save(db, @"{ entities: [ { eClass: 'Sample', name: 'S', format: 'Tube', barcode: '" + new string('1', 51) + @"' } ] }")).Message);
                 Assert.Contains("NULL not allowed in the following field(s): SubjectClass", Assert.Throws<UserMessageException>(() => Save(db, @"{ entities: [ { eClass: 'Note', name: 'N', subjectID: 'X' } ] }")).Message);
                 Assert.Contains("alias must start with a '#'", Assert.Throws<UserMessageException>(() => Save(db, @"{ lookups: [ { alias: 't', eClass: 'MessageThread', name: 'T' } ], entities: [] }")).Message);
+                Assert.Contains("has been used twice", Assert.Throws<UserMessageException>(() => Save(db, @"{ entities: [ { eClass: 'Note', id: '#n', subjectID: 'X', subjectClass: 'Y' }, { eClass: 'Note', id: '#n', subjectID: 'X', subjectClass: 'Y' } ] }")).Message);
                 Assert.Equal(0, db.Count("SELECT COUNT(*) FROM Core_Note"));
             }
         }
