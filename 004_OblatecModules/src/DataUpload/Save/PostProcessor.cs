@@ -48,6 +48,9 @@ namespace Oblatec.Modules.DataUpload.Save
             }
         }
 
+        /// <summary>
+        /// No entity class asks for a server-filled field at this step.
+        /// </summary>
         public void AllPostReplaceIDAliases(Dictionary<string, string> idAliases, List<DynamicEntity> entitiesToInsert, List<DynamicEntity> entitiesToUpdate, IDatabaseAdapter adapter)
         {
         }
