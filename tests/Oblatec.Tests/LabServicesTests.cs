@@ -61,8 +61,7 @@ namespace Oblatec.Tests
         {
             using (var data = new LabData())
             {
-                var plate = new ServiceSaveEntities(data.Db.Manager(), data.Db.Model, new UserAccessor(data.Db.Admin), new Oblatec.Core.Settings.SettingsRepository(data.Db.Settings()))
-                    .Save(JObject.Parse("{ entities: [ { eClass: 'Plate', name: 'P1', format: '96', departmentID: 'D1' } ] }"))[0].ID;
+                var plate = data.Db.Save("{ entities: [ { eClass: 'Plate', name: 'P1', format: '96', departmentID: 'D1' } ] }")[0].ID;
                 var items = new JArray(new JObject { ["eClass"] = "Sample", ["id"] = data.IDs["S1"] }, new JObject { ["eClass"] = "Plate", ["id"] = plate });
 
                 var checkIn = (DataChanges)new ServiceStorageCheckIn(data.Db.Manager(), new UserAccessor(data.User)).Execute(new JObject { ["locationID"] = "L0001", ["items"] = items });

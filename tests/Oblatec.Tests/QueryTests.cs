@@ -27,13 +27,13 @@ namespace Oblatec.Tests
 
         public LabData()
         {
-            var saved = new ServiceSaveEntities(Db.Manager(), Db.Model, new UserAccessor(Db.Admin), new SettingsRepository(Db.Settings())).Save(JObject.Parse(@"{ entities: [
+            var saved = Db.Save(@"{ entities: [
                 { eClass: 'Project', name: 'Alpha' },
                 { eClass: 'Experiment', name: 'E1', departmentID: 'D1', studyNo: 'ST-1', userID: 'U9' },
                 { eClass: 'Experiment', name: 'E2', departmentID: 'D2', studyNo: 'ST-2', userID: 'U9' },
                 { eClass: 'Experiment', name: 'E3', departmentID: 'D2', studyNo: 'ST-3', userID: 'U9' },
                 { eClass: 'Sample', name: 'S1', departmentID: 'D1', format: 'Tube', posRow: 5, userID: 'U9' },
-                { eClass: 'Sample', name: 'S2', departmentID: 'D1', format: 'Tube', posRow: 1, userID: 'U9' } ] }"));
+                { eClass: 'Sample', name: 'S2', departmentID: 'D1', format: 'Tube', posRow: 1, userID: 'U9' } ] }");
             foreach (var entity in saved) IDs[entity.Value<string>("Name")] = entity.ID;
 
             using (var context = Db.Manager().CreateEFContext())
@@ -151,8 +151,7 @@ namespace Oblatec.Tests
                 var departments = data.Query(new QuerySuggestFieldValues(data.Db.Model, "Experiment", "DepartmentID", "2"));
                 Assert.Equal("D2", departments.Rows.Single().Value<string>("value"));
 
-                new ServiceSaveEntities(data.Db.Manager(), data.Db.Model, new UserAccessor(data.Db.Admin), new SettingsRepository(data.Db.Settings()))
-                    .Save(JObject.Parse("{ entities: [ { eClass: 'MessageThread', name: 'T', subjectID: 'X', subjectClass: 'Y', projectID: '" + data.IDs["Alpha"] + "' } ] }"));
+                data.Db.Save("{ entities: [ { eClass: 'MessageThread', name: 'T', subjectID: 'X', subjectClass: 'Y', projectID: '" + data.IDs["Alpha"] + "' } ] }");
                 var projects = data.Query(new QuerySuggestFieldValues(data.Db.Model, "MessageThread", "ProjectID", "lph"));
                 Assert.Equal(data.IDs["Alpha"], projects.Rows.Single().Value<string>("value"));
                 Assert.Equal("Alpha", projects.Rows.Single().Value<string>("name"));
@@ -165,11 +164,11 @@ namespace Oblatec.Tests
             using (var data = new LabData())
             {
                 var s1 = data.IDs["S1"];
-                var saved = new ServiceSaveEntities(data.Db.Manager(), data.Db.Model, new UserAccessor(data.Db.Admin), new SettingsRepository(data.Db.Settings())).Save(JObject.Parse(@"{ entities: [
+                var saved = data.Db.Save(@"{ entities: [
                     { eClass: 'Sample', name: 'S1a', format: 'Tube', parentID: '" + s1 + @"' },
                     { eClass: 'Step', id: '#step', name: 'Dilute', experimentID: '" + data.IDs["E1"] + @"' },
                     { eClass: 'AuditEvent', subjectID: '" + s1 + @"', subjectClass: 'Sample', report: 'Checked' },
-                    { eClass: 'Sample', id: '" + s1 + @"', files: [ { name: 'a.txt', mediaType: 'text/plain', content: 'aGk=' } ] } ] }"));
+                    { eClass: 'Sample', id: '" + s1 + @"', files: [ { name: 'a.txt', mediaType: 'text/plain', content: 'aGk=' } ] } ] }");
                 var stepID = saved.Single(e => e.Table.Name == "Step").ID;
                 using (var context = data.Db.Manager().CreateEFContext())
                 {
@@ -222,10 +221,10 @@ namespace Oblatec.Tests
             using (var data = new LabData())
             {
                 var e1 = data.IDs["E1"];
-                new ServiceSaveEntities(data.Db.Manager(), data.Db.Model, new UserAccessor(data.Db.Admin), new SettingsRepository(data.Db.Settings())).Save(JObject.Parse(@"{ entities: [
+                data.Db.Save(@"{ entities: [
                     { eClass: 'Step', name: 'Active', experimentID: '" + e1 + @"' },
                     { eClass: 'Step', name: 'Gone', status: 'Discarded', experimentID: '" + e1 + @"' },
-                    { eClass: 'Note', name: 'N', subjectID: '" + e1 + @"', subjectClass: 'Experiment', content: 'done' } ] }"));
+                    { eClass: 'Note', name: 'N', subjectID: '" + e1 + @"', subjectClass: 'Experiment', content: 'done' } ] }");
                 using (var context = data.Db.Manager().CreateEFContext())
                 {
                     context.XRefs.Add(new XRef { Type = "Uses", FromID = e1, FromClass = "Experiment", ToID = data.IDs["S2"], ToClass = "Sample" });

@@ -11,23 +11,13 @@ namespace Oblatec.Tests
 {
     public class SaveEntitiesTests
     {
-        static ServiceSaveEntities Service(TestDatabase db, CurrentUser user = null)
-        {
-            return new ServiceSaveEntities(db.Manager(user), db.Model, new UserAccessor(user ?? db.Admin), new SettingsRepository(db.Settings()));
-        }
-
-        static System.Collections.Generic.List<Oblatec.Core.DataAccess.Queries.DynamicEntity> Save(TestDatabase db, string json, CurrentUser user = null)
-        {
-            return Service(db, user).Save(JObject.Parse(json));
-        }
-
         [Fact]
         public void SavesEntitiesWithAliasesLookupsAndFiles()
         {
             using (var db = TestDatabase.Create())
             {
-                Save(db, @"{ entities: [ { eClass: 'Project', name: 'Alpha' } ] }");
-                var saved = Save(db, @"{
+                db.Save(@"{ entities: [ { eClass: 'Project', name: 'Alpha' } ] }");
+                var saved = db.Save(@"{
                     lookups: [ { alias: '#alpha', eClass: 'Project', name: 'Alpha' } ],
                     entities: [
                         { eClass: 'Experiment', id: '#exp', name: 'Exp A', studyNo: 'ST-1' },
@@ -59,19 +49,19 @@ namespace Oblatec.Tests
         {
             using (var db = TestDatabase.Create())
             {
-                var id = Save(db, @"{ entities: [ { eClass: 'Experiment', name: 'Exp A' } ] }")[0].ID;
+                var id = db.Save(@"{ entities: [ { eClass: 'Experiment', name: 'Exp A' } ] }")[0].ID;
 
-                Save(db, $"{{ entities: [ {{ eClass: 'Experiment', id: '{id}', version: 0, studyNo: 'ST-2' }} ] }}");
+                db.Save($"{{ entities: [ {{ eClass: 'Experiment', id: '{id}', version: 0, studyNo: 'ST-2' }} ] }}");
                 Assert.Equal("ST-2", db.Scalar("SELECT StudyNo FROM WFM_Experiment"));
                 Assert.Equal(1, db.Count("SELECT Version FROM WFM_Experiment"));
 
-                var stale = Assert.Throws<UserMessageException>(() => Save(db, $"{{ entities: [ {{ eClass: 'Experiment', id: '{id}', version: 0, studyNo: 'ST-3' }} ] }}"));
+                var stale = Assert.Throws<UserMessageException>(() => db.Save($"{{ entities: [ {{ eClass: 'Experiment', id: '{id}', version: 0, studyNo: 'ST-3' }} ] }}"));
                 Assert.Contains("version does not match: 1 != 0", stale.Message);
 
-                var unaudited = Assert.Throws<UserMessageException>(() => Save(db, $"{{ entities: [ {{ eClass: 'Experiment', id: '{id}', version: 1, approved: true }} ] }}"));
+                var unaudited = Assert.Throws<UserMessageException>(() => db.Save($"{{ entities: [ {{ eClass: 'Experiment', id: '{id}', version: 1, approved: true }} ] }}"));
                 Assert.Contains("missing an AuditEvent", unaudited.Message);
 
-                Save(db, $"{{ entities: [ {{ eClass: 'Experiment', id: '{id}', version: 1, approved: true, auditEvents: [ {{ report: 'Approved after review' }} ] }} ] }}");
+                db.Save($"{{ entities: [ {{ eClass: 'Experiment', id: '{id}', version: 1, approved: true, auditEvents: [ {{ report: 'Approved after review' }} ] }} ] }}");
                 Assert.Equal(1, db.Count("SELECT Approved FROM WFM_Experiment"));
                 Assert.Equal(id, db.Scalar("SELECT SubjectID FROM Log_AuditEvent WHERE SubjectClass = 'Experiment' AND Report = 'Approved after review'"));
             }
@@ -83,15 +73,15 @@ namespace Oblatec.Tests
             using (var db = TestDatabase.Create())
             {
                 var user = new CurrentUser { ID = "U0001", DepartmentID = "D1" };
-                Assert.Contains("Only Admins", Assert.Throws<UserMessageException>(() => Save(db, @"{ entities: [ { eClass: 'Project', name: 'P' } ] }", user)).Message);
-                Assert.Contains("cannot be inserted", Assert.Throws<UserMessageException>(() => Save(db, @"{ entities: [ { eClass: 'User', name: 'Bob' } ] }")).Message);
-                Assert.Contains("could not find matching entity", Assert.Throws<UserMessageException>(() => Save(db, @"{ entities: [ { eClass: 'Message', name: 'M', threadID: '?None', subjectID: 'X', subjectClass: 'Y' } ] }")).Message);
-                Save(db, @"{ entities: [ { eClass: 'MessageThread', name: 'T', subjectID: 'X', subjectClass: 'Y' }, { eClass: 'MessageThread', name: 'T', subjectID: 'X', subjectClass: 'Y' } ] }");
-                Assert.Contains("more than one entity matches", Assert.Throws<UserMessageException>(() => Save(db, @"{ lookups: [ { alias: '#t', eClass: 'MessageThread', name: 'T' } ], entities: [ { eClass: 'Message', name: 'M', threadID: '#t', subjectID: 'X', subjectClass: 'Y' } ] }")).Message);
-                Assert.Contains("too large: Barcode", Assert.Throws<UserMessageException>(() => Save(db, @"{ entities: [ { eClass: 'Sample', name: 'S', format: 'Tube', barcode: '" + new string('1', 51) + @"' } ] }")).Message);
-                Assert.Contains("NULL not allowed in the following field(s): SubjectClass", Assert.Throws<UserMessageException>(() => Save(db, @"{ entities: [ { eClass: 'Note', name: 'N', subjectID: 'X' } ] }")).Message);
-                Assert.Contains("alias must start with a '#'", Assert.Throws<UserMessageException>(() => Save(db, @"{ lookups: [ { alias: 't', eClass: 'MessageThread', name: 'T' } ], entities: [] }")).Message);
-                Assert.Contains("has been used twice", Assert.Throws<UserMessageException>(() => Save(db, @"{ entities: [ { eClass: 'Note', id: '#n', subjectID: 'X', subjectClass: 'Y' }, { eClass: 'Note', id: '#n', subjectID: 'X', subjectClass: 'Y' } ] }")).Message);
+                Assert.Contains("Only Admins", Assert.Throws<UserMessageException>(() => db.Save(@"{ entities: [ { eClass: 'Project', name: 'P' } ] }", user)).Message);
+                Assert.Contains("cannot be inserted", Assert.Throws<UserMessageException>(() => db.Save(@"{ entities: [ { eClass: 'User', name: 'Bob' } ] }")).Message);
+                Assert.Contains("could not find matching entity", Assert.Throws<UserMessageException>(() => db.Save(@"{ entities: [ { eClass: 'Message', name: 'M', threadID: '?None', subjectID: 'X', subjectClass: 'Y' } ] }")).Message);
+                db.Save(@"{ entities: [ { eClass: 'MessageThread', name: 'T', subjectID: 'X', subjectClass: 'Y' }, { eClass: 'MessageThread', name: 'T', subjectID: 'X', subjectClass: 'Y' } ] }");
+                Assert.Contains("more than one entity matches", Assert.Throws<UserMessageException>(() => db.Save(@"{ lookups: [ { alias: '#t', eClass: 'MessageThread', name: 'T' } ], entities: [ { eClass: 'Message', name: 'M', threadID: '#t', subjectID: 'X', subjectClass: 'Y' } ] }")).Message);
+                Assert.Contains("too large: Barcode", Assert.Throws<UserMessageException>(() => db.Save(@"{ entities: [ { eClass: 'Sample', name: 'S', format: 'Tube', barcode: '" + new string('1', 51) + @"' } ] }")).Message);
+                Assert.Contains("NULL not allowed in the following field(s): SubjectClass", Assert.Throws<UserMessageException>(() => db.Save(@"{ entities: [ { eClass: 'Note', name: 'N', subjectID: 'X' } ] }")).Message);
+                Assert.Contains("alias must start with a '#'", Assert.Throws<UserMessageException>(() => db.Save(@"{ lookups: [ { alias: 't', eClass: 'MessageThread', name: 'T' } ], entities: [] }")).Message);
+                Assert.Contains("has been used twice", Assert.Throws<UserMessageException>(() => db.Save(@"{ entities: [ { eClass: 'Note', id: '#n', subjectID: 'X', subjectClass: 'Y' }, { eClass: 'Note', id: '#n', subjectID: 'X', subjectClass: 'Y' } ] }")).Message);
                 Assert.Equal(0, db.Count("SELECT COUNT(*) FROM Core_Note"));
             }
         }

@@ -1,9 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Microsoft.Data.Sqlite;
+using Newtonsoft.Json.Linq;
 using Oblatec.Core.DataAccess.Managers;
 using Oblatec.Core.DataAccess.Model;
+using Oblatec.Core.DataAccess.Queries;
 using Oblatec.Core.Infrastructure;
+using Oblatec.Core.Infrastructure.UserManagement;
+using Oblatec.Core.Settings;
+using Oblatec.Modules.DataUpload;
 using Oblatec.DbUp;
 using Oblatec.DbUp.Commands;
 
@@ -52,6 +58,14 @@ namespace Oblatec.Tests
         public SqliteDataAccessManager Manager(CurrentUser user = null)
         {
             return new SqliteDataAccessManager(null, Model, Settings(), new UserAccessor(user ?? Admin));
+        }
+
+        /// <summary>
+        /// Saves the entities of the JSON through ServiceSaveEntities, as the user (the admin by default).
+        /// </summary>
+        public List<DynamicEntity> Save(string json, CurrentUser user = null, IOblatecUserManager users = null)
+        {
+            return new ServiceSaveEntities(Manager(user), Model, new UserAccessor(user ?? Admin), new SettingsRepository(Settings()), users).Save(JObject.Parse(json));
         }
 
         public object Scalar(string sql)

@@ -92,8 +92,7 @@ namespace Oblatec.Tests
                 Assert.Equal(3, users.GetAll().Count);
 
                 var version = db.Count("SELECT Version FROM MD_User WHERE ID = 'U1'");
-                new Oblatec.Modules.DataUpload.ServiceSaveEntities(db.Manager(), db.Model, new UserAccessor(db.Admin), new SettingsRepository(db.Settings()), users)
-                    .Save(JObject.Parse($"{{ entities: [ {{ eClass: 'User', id: 'U1', version: {version}, phone: '+4511' }} ] }}"));
+                db.Save($"{{ entities: [ {{ eClass: 'User', id: 'U1', version: {version}, phone: '+4511' }} ] }}", null, users);
                 Assert.Equal("+4511", users.Get("U1").Phone);
             }
         }
