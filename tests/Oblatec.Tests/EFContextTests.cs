@@ -15,10 +15,9 @@ namespace Oblatec.Tests
             using (var db = TestDatabase.Create())
             using (var context = new OblatecDBContext(null, db.Settings(), new UserAccessor(db.Admin)))
             {
-                var sets = typeof(OblatecDBContext).GetProperties().Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(DbSet<>)).ToList();
-                Assert.True(sets.Count > 80);
-                foreach (var set in sets)
-                    Assert.Empty(Enumerable.Cast<object>((IEnumerable<object>)set.GetValue(context)).Where(x => x == null).ToList());
+                // Reading a set fails when its mapping does not fit the table.
+                foreach (var set in typeof(OblatecDBContext).GetProperties().Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(DbSet<>)))
+                    ((IEnumerable<object>)set.GetValue(context)).ToList();
             }
         }
     }

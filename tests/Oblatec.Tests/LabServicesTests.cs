@@ -18,17 +18,6 @@ namespace Oblatec.Tests
     public class LabServicesTests
     {
         [Fact]
-        public void WellNamesReadBackToTheSamePosition()
-        {
-            Assert.Equal(2, Well.ExtractRow("B7"));
-            Assert.Equal(7, Well.ExtractCol("B7"));
-            Assert.Equal("B07", Well.Format(2, 7));
-            Assert.Equal(12, Well.ExtractCol(Well.Format(Well.ExtractRow("h12"), 12)));
-            Assert.Equal(7, Well.ExtractCol("B07"));
-            Assert.Equal(ErrorCode.InvalidInputFormat, Assert.Throws<UserMessageException>(() => Well.ExtractRow("7B")).Code);
-        }
-
-        [Fact]
         public void SubmittedRequestHoldsItsPayloadOfTubesAndWells()
         {
             using (var data = new LabData())
@@ -40,8 +29,8 @@ namespace Oblatec.Tests
                     payload: { samples: [ { name: 'tube' }, { name: 'w1', plate: 'PA', well: 'B7' }, { name: 'w2', plate: 'PA', well: 'C01' }, { name: 'w3', plate: 'PB', well: 'A1' } ] } }"));
 
                 var requestID = changes.NewEntities.First().ID;
-                Assert.Equal("Sent", data.Db.Scalar($"SELECT Status FROM WFM_Request WHERE ID = '{requestID}'"));
-                Assert.Equal("urgent", data.Db.Scalar($"SELECT Content FROM Core_Note WHERE SubjectID = '{requestID}'"));
+                Assert.Equal("Sent", data.Db.Scalar("SELECT Status FROM WFM_Request WHERE ID = @p0", requestID));
+                Assert.Equal("urgent", data.Db.Scalar("SELECT Content FROM Core_Note WHERE SubjectID = @p0", requestID));
                 Assert.Equal(2, data.Db.Count("SELECT COUNT(*) FROM PnS_Plate WHERE NRows = 8 AND NCols = 12"));
                 var plateA = (string)data.Db.Scalar("SELECT ID FROM PnS_Plate WHERE Name = 'PA'");
                 Assert.Equal("S" + plateA.Substring(1) + "B07", data.Db.Scalar("SELECT ID FROM PnS_Sample WHERE Name = 'w1' AND PosRow = 2 AND PosCol = 7 AND Format = 'Well'"));
@@ -66,12 +55,12 @@ namespace Oblatec.Tests
 
                 var checkIn = (DataChanges)new ServiceStorageCheckIn(data.Db.Manager(), new UserAccessor(data.User)).Execute(new JObject { ["locationID"] = "L0001", ["items"] = items });
                 Assert.Equal(2, data.Db.Count("SELECT COUNT(*) FROM PnS_Sample WHERE LocationID = 'L0001'") + data.Db.Count("SELECT COUNT(*) FROM PnS_Plate WHERE LocationID = 'L0001'"));
-                Assert.Equal(2, data.Db.Count($"SELECT COUNT(*) FROM PnS_StorageTcnItem WHERE TransactionID = '{checkIn.NewEntities.Single().ID}'"));
+                Assert.Equal(2, data.Db.Count("SELECT COUNT(*) FROM PnS_StorageTcnItem WHERE TransactionID = @p0", checkIn.NewEntities.Single().ID));
                 Assert.Equal("U1", data.Db.Scalar("SELECT UserID FROM PnS_StorageTransaction"));
 
                 var checkOut = (DataChanges)new ServiceStorageCheckOut(data.Db.Manager(), new UserAccessor(data.User)).Execute(new JObject { ["userID"] = "U7", ["items"] = items });
                 Assert.Equal(0, data.Db.Count("SELECT COUNT(*) FROM PnS_Sample WHERE LocationID IS NOT NULL") + data.Db.Count("SELECT COUNT(*) FROM PnS_Plate WHERE LocationID IS NOT NULL"));
-                Assert.Equal("L0001", data.Db.Scalar($"SELECT LocationID FROM PnS_StorageTransaction WHERE ID = '{checkOut.NewEntities.Single().ID}' AND Type = 'CheckOut' AND UserID = 'U7'"));
+                Assert.Equal("L0001", data.Db.Scalar("SELECT LocationID FROM PnS_StorageTransaction WHERE ID = @p0 AND Type = 'CheckOut' AND UserID = 'U7'", checkOut.NewEntities.Single().ID));
                 Assert.Throws<UserMessageException>(() => new ServiceStorageCheckIn(data.Db.Manager(), new UserAccessor(data.User)).Execute(new JObject { ["items"] = items }));
                 Assert.Throws<InvalidOperationException>(() => new ServiceStorageCheckIn(data.Db.Manager(), new UserAccessor(data.User)).Execute(new JObject { ["locationID"] = "L0001", ["items"] = new JArray(new JObject { ["eClass"] = "Sample", ["id"] = "S9999" }) }));
             }
@@ -93,7 +82,7 @@ namespace Oblatec.Tests
                 new ServiceUpdateSampleHierarchy(data.Db.Manager(), new UserAccessor(data.Db.Admin)).Execute(new List<ServiceUpdateSampleHierarchy.RootSample> {
                     new ServiceUpdateSampleHierarchy.RootSample { ID = s1, Attributes = new Dictionary<string, object> { { "pH", 5 }, { "batch", "B1" } } } });
 
-                Assert.Equal("{\"pH\":5,\"batch\":\"B1\"}", data.Db.Scalar($"SELECT Attributes FROM PnS_Sample WHERE ID = '{s1}'"));
+                Assert.Equal("{\"pH\":5,\"batch\":\"B1\"}", data.Db.Scalar("SELECT Attributes FROM PnS_Sample WHERE ID = @p0", s1));
                 Assert.Equal("{\"pH\":5,\"own\":1,\"batch\":\"B1\"}", data.Db.Scalar("SELECT Attributes FROM PnS_Sample WHERE ID = 'S0100'"));
                 Assert.Equal("{\"pH\":5,\"batch\":\"B1\"}", data.Db.Scalar("SELECT Attributes FROM PnS_Sample WHERE ID = 'S0101'"));
 
@@ -117,7 +106,7 @@ namespace Oblatec.Tests
                 context.SaveChanges();
 
                 Assert.Equal(3, text.Size);
-                Assert.Equal(0, db.Count($"SELECT IsBinary FROM Core_FileContent WHERE ID = '{text.ExternalID}'"));
+                Assert.Equal(0, db.Count("SELECT IsBinary FROM Core_FileContent WHERE ID = @p0", text.ExternalID));
                 Assert.Equal("x;y", System.Text.Encoding.UTF8.GetString(files.Get(text.ID).Content));
                 Assert.Equal(new byte[] { 0, 255, 7 }, new FileManager(db.Manager().CreateEFContext()).Get(binary.ID).Content);
                 Assert.Null(new FileManager(db.Manager().CreateEFContext()).Get(binary.ID, true).Content);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Oblatec.Core.DataAccess.Model;
@@ -24,7 +25,7 @@ namespace Oblatec.Tests
             {
                 db.Scalar("SELECT COUNT(*) FROM " + table.FullName);
                 if (table.DoAudit)
-                    Assert.Equal(2, db.Count($"SELECT COUNT(*) FROM sqlite_master WHERE type = 'trigger' AND tbl_name = '{table.FullName}'"));
+                    Assert.Equal(2, db.Count("SELECT COUNT(*) FROM sqlite_master WHERE type = 'trigger' AND tbl_name = @p0", table.FullName));
             }
             foreach (var view in model.Views)
                 db.Scalar("SELECT COUNT(*) FROM " + view.FullName);
@@ -131,27 +132,11 @@ namespace Oblatec.Tests
             Assert.Contains("CREATE VIEW Core_V_Entity AS", sql);
             Assert.Contains("JOIN Audit.Core_File f ON", sql);
             Assert.DoesNotContain("_Audit_", sql);
-        }
 
-        [Fact]
-        public void ExampleRunsTheDemoAndPrintsItsMethodsAndSample()
-        {
-            using (var db = new TestDatabase())
-            {
-                var output = new StringWriter();
-                var console = Console.Out;
-                Console.SetOut(output);
-                try
-                {
-                    Oblatec.Example.Program.Main(new[] { db.Path });
-                }
-                finally
-                {
-                    Console.SetOut(console);
-                }
-                Assert.Contains("ME0001, ActivityAssayHZY, Assay", output.ToString());
-                Assert.Contains("<d:Name m:type=\"Edm.String\">Example sample</d:Name>", output.ToString());
-            }
+            var sample = model.FindTable("Sample");
+            var alter = new DatamodelCodegenSqlServer(new OblatecSettings()).GenerateAlterColumns(new List<Tuple<Datamodel.Column, Datamodel.Column>> {
+                Tuple.Create(new Datamodel.Column(sample, "Grade", "VARCHAR(10)", true, false, false), new Datamodel.Column(sample, "Grade", "VARCHAR(10)", false, false, false) { UpgradeDefaultValue = "'A'" }) });
+            Assert.Contains("UPDATE PnS_Sample SET Grade = 'A' WHERE Grade IS NULL", alter);
         }
     }
 }

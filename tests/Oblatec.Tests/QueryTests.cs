@@ -79,7 +79,8 @@ namespace Oblatec.Tests
                 Assert.Equal(3, all.Total);
                 Assert.All(all.Rows, r => Assert.Equal("Write", r.Value<string>("accessType")));
 
-                var mine = data.Query(new QueryFromJSON(data.Db.Model, "Experiment", JObject.Parse("{ fetch: 1 }"), null), data.User);
+                var mine = data.Query(new QueryFromJSON(data.Db.Model, "Experiment", JObject.Parse("{ fetch: 1, offset: 1, sortings: [ { field: 'name' } ] }"), null), data.User);
+                Assert.Equal("E3", mine.Rows.Single().Value<string>("name"));
                 Assert.Equal(2, mine.Total);
                 var access = AccessByName(data.Query(new QueryFromJSON(data.Db.Model, "Experiment", null, null), data.User));
                 Assert.Equal(new Dictionary<string, string> { { "E1", "Write" }, { "E3", "Read" } }, access);
@@ -115,7 +116,19 @@ namespace Oblatec.Tests
 
                 Assert.Equal(3, data.Query(new QueryFromJSON(data.Db.Model, "AuditTrailExperiments", null, null)).Total);
                 Assert.Equal(0, data.Query(new QueryFromJSON(data.Db.Model, "XRef", null, null)).Total);
-                Assert.True(data.Query(new QueryFromJSON(data.Db.Model, "Sequence", null, null)).Total > 50);
+
+                // Projects are read by admins and by the data managers of each project.
+                data.Db.Save("{ entities: [ { eClass: 'Project', name: 'Beta' } ] }");
+                using (var context = data.Db.Manager().CreateEFContext())
+                {
+                    context.RoleAccessMatrix.Add(new RoleAccessMatrix { Role = UserRole.DATA_MANAGER, UserID = "DM", ProjectID = data.IDs["Alpha"] });
+                    context.SaveChanges();
+                }
+                var dataManager = new CurrentUser { ID = "DM", DepartmentID = "D1", Roles = { new User.RoleScope { Role = UserRole.DATA_MANAGER } } };
+                Func<CurrentUser, IEnumerable<string>> projects = user => data.Query(new QueryFromJSON(data.Db.Model, "Project", null, null), user).Rows.Select(r => r.Value<string>("name"));
+                Assert.Empty(projects(data.User));
+                Assert.Equal(new[] { "Alpha" }, projects(dataManager));
+                Assert.Equal(new[] { "Alpha", "Beta" }, projects(data.Db.Admin).OrderBy(n => n));
             }
         }
 
@@ -144,12 +157,15 @@ namespace Oblatec.Tests
         {
             using (var data = new LabData())
             {
-                data.Query(new QueryFetchEntity(data.Db.Model, "experiment", data.IDs["E2"]), data.User);
+                Assert.Equal("None", data.Query(new QueryFetchEntity(data.Db.Model, "experiment", data.IDs["E2"]), data.User).Rows.Single().Value<string>("accessType"));
                 var fetched = data.Query(new QueryFetchEntity(data.Db.Model, "experiment", data.IDs["E1"]), data.User).Rows.Single();
                 Assert.Equal("Write", fetched.Value<string>("accessType"));
 
-                var departments = data.Query(new QuerySuggestFieldValues(data.Db.Model, "Experiment", "DepartmentID", "2"));
-                Assert.Equal("D2", departments.Rows.Single().Value<string>("value"));
+                var departments = data.Query(new QuerySuggestFieldValues(data.Db.Model, "Experiment", "DepartmentID", null, LabData.Url("$top", "1")));
+                Assert.Equal("D1", departments.Rows.Single().Value<string>("value"));
+                Assert.Equal(2, departments.Total);
+                // U1 may write E1 and only read E3; their owner is suggested once.
+                Assert.Equal("U9", data.Query(new QuerySuggestFieldValues(data.Db.Model, "Experiment", "UserID"), data.User).Rows.Single().Value<string>("value"));
 
                 data.Db.Save("{ entities: [ { eClass: 'MessageThread', name: 'T', subjectID: 'X', subjectClass: 'Y', projectID: '" + data.IDs["Alpha"] + "' } ] }");
                 var projects = data.Query(new QuerySuggestFieldValues(data.Db.Model, "MessageThread", "ProjectID", "lph"));

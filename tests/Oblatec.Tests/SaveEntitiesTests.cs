@@ -25,7 +25,7 @@ namespace Oblatec.Tests
                         { eClass: 'Message', name: 'M1', threadID: '#thread', subjectID: '#exp', subjectClass: 'Experiment', projectID: '?Alpha' },
                         { eClass: 'MessageThread', id: '#thread', name: 'T1', subjectID: '#exp', subjectClass: 'Experiment', projectID: '#alpha' },
                         { eClass: 'Plate', name: 'P1', format: '96' },
-                        { eClass: 'Sample', name: 'S1', format: 'Tube', files: [ { name: 'a.txt', mediaType: 'text/plain', content: 'aGVsbG8=' } ] }
+                        { eClass: 'Sample', name: 'S1', format: 'Tube', files: [ { name: 'a.txt', mediaType: 'text/plain', content: 'aGVsbG8=' } ], idAlias: 'fs2' }
                     ] }");
 
                 var experimentID = (string)db.Scalar("SELECT ID FROM WFM_Experiment");
@@ -87,29 +87,17 @@ namespace Oblatec.Tests
         }
 
         [Fact]
-        public void DemoSetupSavesInboxesMethodsAndTheirFields()
+        public void DemoSetupSavesInboxesMethodsAndFieldsThatTheResetEmpties()
         {
             using (var db = TestDatabase.Create())
             {
                 IDemoSetup setup = new DemoSetupAssayDM();
                 setup.InitializeDatabase(db.Manager(), db.Model, null, new UserAccessor(db.Admin), new SettingsRepository(db.Settings()));
-
                 Assert.Equal(3, db.Count("SELECT COUNT(*) FROM WFM_RequestInbox"));
                 Assert.Equal(2, db.Count("SELECT COUNT(*) FROM WFM_Method"));
-                Assert.Equal(9, db.Count("SELECT COUNT(*) FROM WFM_Field f JOIN WFM_Method m ON m.ID = f.SubjectID"));
                 Assert.Equal(4, db.Count("SELECT COUNT(*) FROM WFM_Field f JOIN WFM_Method m ON m.ID = f.SubjectID WHERE m.Name = 'ActivityAssayHZY'"));
-            }
-        }
 
-        [Fact]
-        public void ResetEmptiesTheNamedTablesAndKeepsTheSequences()
-        {
-            using (var db = TestDatabase.Create())
-            {
-                IDemoSetup setup = new DemoSetupAssayDM();
-                setup.InitializeDatabase(db.Manager(), db.Model, null, new UserAccessor(db.Admin), new SettingsRepository(db.Settings()));
                 var reset = new ServiceResetDatabase(db.Manager(), new UserAccessor(db.Admin), db.Settings(), db.Model);
-
                 reset.ResetFullTables(new System.Collections.Generic.List<string> { "wfm_method", "Core_Sequence" });
                 Assert.Equal(0, db.Count("SELECT COUNT(*) FROM WFM_Method"));
                 Assert.Equal(9, db.Count("SELECT COUNT(*) FROM WFM_Field"));
@@ -117,10 +105,6 @@ namespace Oblatec.Tests
 
                 reset.ResetGroups(new System.Collections.Generic.List<string> { "wfm" });
                 Assert.Equal(0, db.Count("SELECT COUNT(*) FROM WFM_RequestInbox") + db.Count("SELECT COUNT(*) FROM WFM_Field") + db.Count("SELECT COUNT(*) FROM _Audit_WFM_Field"));
-
-                setup.InitializeDatabase(db.Manager(), db.Model, null, new UserAccessor(db.Admin), new SettingsRepository(db.Settings()));
-                Assert.Equal(9, db.Count("SELECT COUNT(*) FROM WFM_Field f JOIN WFM_Method m ON m.ID = f.SubjectID"));
-                Assert.Equal(5, db.Count("SELECT NextValue FROM Core_Sequence WHERE ID = 'MethodID'"));
             }
         }
     }

@@ -68,7 +68,10 @@ namespace Oblatec.Tests
             return new ServiceSaveEntities(Manager(user), Model, new UserAccessor(user ?? Admin), new SettingsRepository(Settings()), users).Save(JObject.Parse(json));
         }
 
-        public object Scalar(string sql)
+        /// <summary>
+        /// Runs the SQL with the values as the parameters @p0, @p1, ...
+        /// </summary>
+        public object Scalar(string sql, params object[] values)
         {
             using (var connection = new SqliteConnection(ConnectionString))
             {
@@ -76,12 +79,14 @@ namespace Oblatec.Tests
                 using (var command = connection.CreateCommand())
                 {
                     command.CommandText = sql;
+                    for (int i = 0; i < values.Length; i++)
+                        command.Parameters.AddWithValue("@p" + i, values[i]);
                     return command.ExecuteScalar();
                 }
             }
         }
 
-        public long Count(string sql) => Convert.ToInt64(Scalar(sql));
+        public long Count(string sql, params object[] values) => Convert.ToInt64(Scalar(sql, values));
 
         public void Dispose()
         {

@@ -210,13 +210,13 @@ namespace Oblatec.Tests
             {
                 var outbox = Path.Combine(Path.GetTempPath(), "oblatec-mail-" + Guid.NewGuid().ToString("N"));
                 var settings = db.Settings();
-                settings.Mail = new OblatecSettings.MailSettings { Server = "127.0.0.1", Port = FreePort(), Username = "mailer@lab.example", Password = "pw" };
+                settings.Mail = new OblatecSettings.MailSettings { Server = "127.0.0.1", Port = FreePort(), Username = "oblatec@localhost", Password = "oblatec" };
                 var users = Users(db);
                 users.BootstrapAdmin(null);
                 users.Create(new User { ID = "U1", Name = "Ann", Email = "ann@lab.example", Phone = "12345", IsActive = true });
                 var sender = new MessageSender(users, new SettingsRepository(settings));
 
-                using (new SmtpStandIn(settings.Mail.Port.Value, "mailer@lab.example", "pw", outbox))
+                using (new SmtpStandIn(settings.Mail.Port.Value, "oblatec@localhost", "oblatec", outbox))
                 {
                     await sender.SendEmailAsync("u1", "Results ready", "Your pH results are in.");
                     await sender.SendEmailAsync("bob@else.example", "Hello", "Plain address");

@@ -48,9 +48,10 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
             _parameters = parameters ?? new List<object>();
             _useIndexedParameters = useIndexedParameters;
 
-            string select = "SELECT" + (_query.IsDistinct ? " DISTINCT " : " ") + "COUNT(*)";
+            // A distinct query counts its distinct rows, not the rows that they come from.
+            string select = _query.IsDistinct ? "SELECT COUNT(*) FROM (" + GenerateSelect() : "SELECT COUNT(*)";
 
-            return (GenerateFromJoinWhere(select, true), _parameters);
+            return (GenerateFromJoinWhere(select, true) + (_query.IsDistinct ? ") AS distinctRows" : ""), _parameters);
         }
 
         public (string Sql, List<object> Parameters) GenerateDelete(object id, string entityClass)
@@ -252,8 +253,9 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
 
             sql.AppendLine(select);
 
-            // Add the EntAccessType column logic
-            if(!count)
+            // Add the EntAccessType column logic; a distinct query that does not show it leaves it
+            // out, so that each row comes once whatever the access to the rows behind it.
+            if(!count && (_query.IncludeAccessTypeColumn || !_query.IsDistinct))
             {
              sql.AppendLine($@",
 CASE 
@@ -271,8 +273,9 @@ END AS AccessType");
                 sql.AppendLine(customJoins);
             }
 
-            // The total counts only the rows that the result shows.
-            if(count && !_query.IncludeRedacted)
+            // The rows that the user may not see are left out before paging, so that the pages
+            // and the total agree.
+            if(!_query.IncludeRedacted)
             {
                 sql.AppendLine($"WHERE EXISTS(SELECT * FROM accessTypes WHERE accessTypes.ID = ent.{idColumn} AND AccessType <> 'None')");
             }

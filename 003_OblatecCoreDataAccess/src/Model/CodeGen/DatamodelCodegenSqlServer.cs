@@ -172,13 +172,14 @@ namespace Oblatec.Core.DataAccess.Model.CodeGen
                 sb.AppendLine("END");
                 sb.AppendLine("SQL_STATEMENT_SEPARATOR");
 
-                // This runs when the existing column is NOT NULL and the new one allows nulls.
-                // Every row is overwritten with UpgradeDefaultValue, or DefaultValue if that is
-                // empty, before the ALTER COLUMN.
+                // This runs when the column becomes NOT NULL: the model's column (existingCol) is
+                // NOT NULL and the database's (newCol) allows nulls. The rows that hold NULL are
+                // filled with UpgradeDefaultValue, or DefaultValue if that is empty, before the
+                // ALTER COLUMN; the other rows keep their values.
                 if (!existingCol.AllowNull && newCol.AllowNull)
                 {
                     var upgradeDefaultValue = string.IsNullOrEmpty(existingCol.UpgradeDefaultValue) ? existingCol.DefaultValue : existingCol.UpgradeDefaultValue;
-                    sb.AppendLine("UPDATE " + existingCol.Table.FullName + " SET " + existingCol.Name + " = " + upgradeDefaultValue);
+                    sb.AppendLine("UPDATE " + existingCol.Table.FullName + " SET " + existingCol.Name + " = " + upgradeDefaultValue + " WHERE " + existingCol.Name + " IS NULL");
                     sb.AppendLine("SQL_STATEMENT_SEPARATOR");
                 }
 

@@ -22,15 +22,11 @@ namespace Oblatec.Modules.DataUpload.Save
             { "6", (2, 3) }, { "12", (3, 4) }, { "24", (4, 6) }, { "48", (6, 8) }, { "96", (8, 12) }, { "384", (16, 24) }, { "1536", (32, 48) }
         };
 
-        private readonly ServiceSaveEntities _service;
-        private readonly Datamodel _model;
-        private readonly CurrentUser _currentUser;
-
+        /// <summary>
+        /// No step needs the service, the model or the user that ServiceSaveEntities hands in.
+        /// </summary>
         public PostProcessor(ServiceSaveEntities service, Datamodel model, CurrentUser currentUser)
         {
-            _service = service;
-            _model = model;
-            _currentUser = currentUser;
         }
 
         /// <summary>

@@ -52,15 +52,17 @@ namespace Oblatec.Modules.DataUpload.Save
 
         /// <summary>
         /// Queues one row of the table for each item, with the entity as its subject unless the
-        /// item names another.
+        /// item names another. A new entity's idAlias is its ID wherever it stands in its JSON.
         /// </summary>
         private void AddSubjectRows(DynamicEntity entity, string tableName, JToken items)
         {
             var table = _model.FindTable(tableName);
+            var idAlias = ((JObject)items.Parent.Parent).GetValue("idAlias", StringComparison.InvariantCultureIgnoreCase);
+            var subjectID = idAlias != null && entity.State == DynamicEntity.EntityState.Insert ? "#" + idAlias.Value<string>() : entity.ID;
             foreach (JObject item in items)
             {
                 var json = (JObject)item.DeepClone();
-                if (json.GetValue("subjectID", StringComparison.InvariantCultureIgnoreCase) == null) json["subjectID"] = entity.ID;
+                if (json.GetValue("subjectID", StringComparison.InvariantCultureIgnoreCase) == null) json["subjectID"] = subjectID;
                 if (json.GetValue("subjectClass", StringComparison.InvariantCultureIgnoreCase) == null) json["subjectClass"] = entity.Table.Name;
                 _service.AddInsertEntity(_service.GenerateInsert(new DynamicEntity(table), json), true);
             }
