@@ -108,9 +108,9 @@ namespace Oblatec.DbUp
       var connectionString = OPTION_CS.Value();
       var uriBase = OPTION_URI_BASE.Value();
 
-      // OblatecDatamodel is always false from the command line, so the embedded scripts and seed
-      // data are skipped in the upgrade command.
-      var options = new Options(connectionString, dbms, null, null, false, uriBase);
+      // The command line works on the Oblatec data model, so the upgrade command runs the embedded
+      // scripts and the seed data.
+      var options = new Options(connectionString, dbms, null, null, true, uriBase);
       Console.WriteLine("-------------------------------------------");
       Console.WriteLine("Using options: ");
       Console.WriteLine("  DBMS: " + options.DBMS);

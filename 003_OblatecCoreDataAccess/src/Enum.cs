@@ -3,6 +3,7 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
+using Microsoft.EntityFrameworkCore;
 using Oblatec.Core.DataAccess.Entities;
 using Oblatec.Core.Infrastructure;
 
@@ -13,12 +14,12 @@ namespace Oblatec.Core.DataAccess
     /// do nothing, so no audit fields are stamped.
     /// </summary>
     [Table("Core_Enum")]
+    [PrimaryKey(nameof(Category), nameof(Value))]
     public class Enum : IDataRow
     {
         /// <summary>
-        /// Category alone is the key, so each category maps to at most one row.
+        /// Category and Value together are the key, so a category holds many values.
         /// </summary>
-        [Key]
         [StringLength(30)]
         [Column(TypeName = "VARCHAR(30)")]
         [Required]

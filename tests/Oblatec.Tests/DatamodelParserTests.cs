@@ -25,8 +25,11 @@ TABLE: Sample PrimaryEntity Project:Multi
     Read: Department, Project
     Write: Admin, Department, Project
     Volume FLOAT
-    Barcode NVARCHAR(50) NOTNULL
-    ParentID FK:Sample
+    Barcode NVARCHAR(50) NOTNULL# the label's code
+    ParentID FK:Sample # its source
+TABLE: Plate PrimaryEntity Project:single
+    ID: P
+    Description: [A plate]
 ";
 
         [Fact]
@@ -51,6 +54,7 @@ TABLE: Sample PrimaryEntity Project:Multi
             Assert.Equal("Associated", link.TableCategory);
             Assert.True(link.FindColumn("EntityID").IsMasterID);
             Assert.Equal("Project", link.FindColumn("ProjectID").ForeignKeyTo);
+            Assert.Equal("Project", model.FindTable("Plate").FindColumn("ProjectID").ForeignKeyTo);
         }
 
         [Fact]

@@ -40,6 +40,7 @@ namespace Oblatec.Tests
                 Assert.Equal(0, Run("--dbms", "sqlite", "-cs", db.ConnectionString, "new-db"));
                 AssertFullSchema(db, DbupDatamodel.DbupModel);
                 Assert.Equal(0, Run("--dbms", "sqlite", "-cs", db.ConnectionString, "upgrade"));
+                Assert.Equal(-1, Run("-cs", db.ConnectionString, "new-db"));
             }
         }
 
@@ -48,8 +49,17 @@ namespace Oblatec.Tests
         {
             using (var db = new TestDatabase())
             {
-                Assert.Equal(0, Run("--dbms", "sqlite", "-cs", db.ConnectionString, "new-db", "--use-migrations"));
+                var output = new StringWriter();
+                var console = Console.Out;
+                Console.SetOut(output);
+                try { Assert.Equal(0, Run("--dbms", "sqlite", "-cs", db.ConnectionString, "new-db", "--use-migrations")); }
+                finally { Console.SetOut(console); }
+                Assert.Contains("Beginning database upgrade", output.ToString());
                 AssertFullSchema(db, DbupDatamodel.DbupModel);
+
+                db.Scalar("CREATE TABLE Test_Pair (A INT, B INT, C INT, PRIMARY KEY (A, B))");
+                using (var adapter = db.Manager().CreateAdapter())
+                    Assert.Equal(new[] { true, true, false }, adapter.LoadDatabaseTables().FindTable("Pair").Columns.Select(c => c.IsPrimaryKey));
             }
         }
 
@@ -90,7 +100,7 @@ namespace Oblatec.Tests
         {
             using (var db = TestDatabase.Create())
             {
-                db.Scalar("INSERT INTO Core_Enum (Category, Value) VALUES ('Unit', 'ml')");
+                db.Scalar("INSERT INTO Core_Enum (Category, Value) VALUES ('Unit', 'ml'), ('Unit', 'l')");
                 var model = DbupDatamodel.DbupModel;
                 var enumTable = model.FindTable("Enum");
                 enumTable.Columns.Add(new Datamodel.Column(enumTable, "Rank", "INT", false, false, false));
@@ -137,6 +147,7 @@ namespace Oblatec.Tests
             var alter = new DatamodelCodegenSqlServer(new OblatecSettings()).GenerateAlterColumns(new List<Tuple<Datamodel.Column, Datamodel.Column>> {
                 Tuple.Create(new Datamodel.Column(sample, "Grade", "VARCHAR(10)", true, false, false), new Datamodel.Column(sample, "Grade", "VARCHAR(10)", false, false, false) { UpgradeDefaultValue = "'A'" }) });
             Assert.Contains("UPDATE PnS_Sample SET Grade = 'A' WHERE Grade IS NULL", alter);
+            Assert.Contains("DROP CONSTRAINT DF_PnS_Sample_Grade", alter);
         }
     }
 }

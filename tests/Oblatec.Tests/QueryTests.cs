@@ -88,6 +88,7 @@ namespace Oblatec.Tests
                 var filtered = data.Query(new QueryFromJSON(data.Db.Model, "Experiment", JObject.Parse("{ filters: [ { field: 'studyNo', op: 'eq', value: 'ST-3' } ] }"), null), data.User);
                 Assert.Equal("E3", filtered.Rows.Single().Value<string>("name"));
                 Assert.Equal(3, data.Query(new QueryFromJSON(data.Db.Model, "Experiment", null, null) { XRefType = "Uses" }).Total);
+                Assert.Throws<UserMessageException>(() => new QueryFromJSON(data.Db.Model, "Experiment", JObject.Parse("{ filters: [ { field: 'name', value: 'E1' }, { field: 'nothing', value: 'x' } ] }"), null));
             }
         }
 
@@ -210,7 +211,10 @@ namespace Oblatec.Tests
                 {
                     adapter.DeleteEntity(data.IDs["E2"], "Experiment");
                     adapter.DeleteAssociatedRecord((long)data.Db.Scalar("SELECT ID FROM Core_XRef"), "XRef");
+                    adapter.DeleteEntity(stepID, "Step");
                 }
+                var stepTrail = data.Query(new QueryFromJSON(data.Db.Model, "AuditTrailSteps", JObject.Parse("{ filters: [ { field: 'ID', value: '" + stepID + "' } ] }"), null));
+                Assert.Equal(new[] { "D", "I" }, stepTrail.Rows.Select(r => r.Value<string>("auditOp")).OrderBy(o => o));
                 Assert.Equal(0, data.Db.Count("SELECT COUNT(*) FROM Core_XRef") + data.Db.Count("SELECT COUNT(*) FROM WFM_Experiment WHERE Name = 'E2'"));
                 Assert.Equal("ADMIN", data.Db.Scalar("SELECT ModifiedBy FROM _Audit_Core_XRef WHERE AuditOp = 'D'"));
                 var trail = data.Query(new QueryFromJSON(data.Db.Model, "AuditTrailExperiments", JObject.Parse("{ filters: [ { field: 'AuditOp', value: 'D' } ] }"), null)).Rows.Single();
@@ -232,13 +236,28 @@ namespace Oblatec.Tests
         }
 
         [Fact]
+        public void TraceabilityMatrixListsEachClaimPathOnce()
+        {
+            using (var db = TestDatabase.Create())
+            {
+                using (var context = db.Manager().CreateEFContext())
+                {
+                    context.ValEntries.AddRange(new ValEntry { ID = "XVE1", Name = "U", Type = "URSClaim" }, new ValEntry { ID = "XVE2", Name = "F", Type = "FSClaim" }, new ValEntry { ID = "XVE3", Name = "D", Type = "DSClaim" });
+                    context.ValEntryRefs.AddRange(new ValEntryRef { ParentID = "XVE1", ChildID = "XVE2", Type = "FS2URS" }, new ValEntryRef { ParentID = "XVE2", ChildID = "XVE3", Type = "DS2FS" });
+                    context.SaveChanges();
+                }
+                Assert.Equal("U F D", db.Scalar("SELECT group_concat(URSName || ' ' || FSName || ' ' || IFNULL(DSName, '-'), ';') FROM SciQu_V_ValTraceabilityMatrix"));
+            }
+        }
+
+        [Fact]
         public void DatasetQueriesResolveScopesXRefsAndIncludes()
         {
             using (var data = new LabData())
             {
                 var e1 = data.IDs["E1"];
                 data.Db.Save(@"{ entities: [
-                    { eClass: 'Step', name: 'Active', experimentID: '" + e1 + @"' },
+                    { eClass: 'Step', name: 'Active', experimentID: '" + e1 + @"', attributes: { colTitles: [ 't', 'v' ], timeSeries: [ [ 0, 1.5 ], [ 1, 2.5 ] ] } },
                     { eClass: 'Step', name: 'Gone', status: 'Discarded', experimentID: '" + e1 + @"' },
                     { eClass: 'Note', name: 'N', subjectID: '" + e1 + @"', subjectClass: 'Experiment', content: 'done' } ] }");
                 using (var context = data.Db.Manager().CreateEFContext())
@@ -253,13 +272,15 @@ namespace Oblatec.Tests
                     var result = runner.Execute(JArray.Parse(@"[
                         { alias: 'exp', eClass: 'Experiment', filters: [ { field: 'name', value: 'E1' } ], include: [ 'notes' ],
                           queries: [ { alias: 'used', eClass: 'Sample', xref: { from: '$parent.id', type: 'Uses' } } ] },
-                        { collection: 'steps', eClass: 'Step', filters: [ { field: 'experimentID', value: '$exp.id' } ] } ]"));
+                        { collection: 'steps', eClass: 'Step', filters: [ { field: 'experimentID', value: '$exp.id' } ], operations: [ { field: 'attributes', columns: [ 'v' ] } ] } ]"));
 
                     var exp = (DynamicEntity)result["exp"];
                     Assert.Equal("done", exp.GetList("notes").Single().Value<string>("content"));
                     var used = (DynamicEntity)((Dictionary<string, object>)exp["Detail"])["used"];
                     Assert.Equal("S2", used.Value<string>("name"));
-                    Assert.Equal("Active", ((List<DynamicEntity>)result["steps"]).Single().Value<string>("name"));
+                    var step = ((List<DynamicEntity>)result["steps"]).Single();
+                    Assert.Equal("Active", step.Value<string>("name"));
+                    Assert.Equal("[[1.5],[2.5]]", step.Value<JToken>("attributes")["timeSeries"].ToString(Newtonsoft.Json.Formatting.None));
                     Assert.Contains("Undefined alias: nope", Assert.Throws<UserMessageException>(() => runner.Execute(JArray.Parse("[ { collection: 'c', eClass: 'Step', filters: [ { field: 'id', value: '$nope.id' } ] } ]"))).Message);
                 }
             }
@@ -278,6 +299,9 @@ namespace Oblatec.Tests
                 Assert.Contains("StorageItem", service.GetRootAtomFeed("http://localhost"));
                 var feed = service.GetEntitySetAtomFeed("http://localhost", "StorageItem", LabData.Url("$orderby", "Name"));
                 Assert.True(feed.IndexOf(">S1<") > 0 && feed.IndexOf(">S1<") < feed.IndexOf(">S2<"));
+                var sample = service.GetEntitySetAtomFeed("http://localhost", "Sample", LabData.Url("$filter", "Name eq 'S1'"));
+                Assert.Contains("<d:PosRow m:type=\"Edm.Int32\">5</d:PosRow>", sample);
+                Assert.Contains("<d:IsControl m:type=\"Edm.Boolean\">false</d:IsControl>", sample);
             }
         }
     }

@@ -87,6 +87,19 @@ namespace Oblatec.Tests
         }
 
         [Fact]
+        public void NotNullDefaultsFillFieldsLeftOutOrNull()
+        {
+            using (var db = new TestDatabase())
+            {
+                var note = db.Model.FindTable("Note");
+                note.Columns.Add(new Oblatec.Core.DataAccess.Model.Datamodel.Column(note, "Topic", "NVARCHAR(50)", false, false, false) { DefaultValue = "'n/a'" });
+                new Oblatec.DbUp.Commands.NewDbCommand(db.Options(db.Model)).Execute();
+                db.Save(@"{ entities: [ { eClass: 'Note', name: 'A', subjectID: 'X', subjectClass: 'Y' }, { eClass: 'Note', name: 'B', subjectID: 'X', subjectClass: 'Y', topic: null } ] }");
+                Assert.Equal(2, db.Count("SELECT COUNT(*) FROM Core_Note WHERE Topic = 'n/a'"));
+            }
+        }
+
+        [Fact]
         public void DemoSetupSavesInboxesMethodsAndFieldsThatTheResetEmpties()
         {
             using (var db = TestDatabase.Create())
@@ -96,6 +109,8 @@ namespace Oblatec.Tests
                 Assert.Equal(3, db.Count("SELECT COUNT(*) FROM WFM_RequestInbox"));
                 Assert.Equal(2, db.Count("SELECT COUNT(*) FROM WFM_Method"));
                 Assert.Equal(4, db.Count("SELECT COUNT(*) FROM WFM_Field f JOIN WFM_Method m ON m.ID = f.SubjectID WHERE m.Name = 'ActivityAssayHZY'"));
+                foreach (var (field, header) in new[] { ("HalfLife_S", "Half Life (S)"), ("Solubility", "Solubility"), ("Precipitate", "Precipitate") })
+                    Assert.Matches((string)db.Scalar("SELECT LabelRegex FROM WFM_Field WHERE Name = @p0", field), header);
 
                 var reset = new ServiceResetDatabase(db.Manager(), new UserAccessor(db.Admin), db.Settings(), db.Model);
                 reset.ResetFullTables(new System.Collections.Generic.List<string> { "wfm_method", "Core_Sequence" });

@@ -71,7 +71,14 @@ namespace Oblatec.Tests
                 Assert.Equal(ErrorCode.E00008, Assert.Throws<UserMessageException>(() => users.Update(new User { ID = "U1", Name = "Ann", Email = "carl@customer.example" })).Code);
                 users.Update(new User { ID = "c1", Name = "Carl", Alias = "cc", IsActive = true });
                 Assert.Equal(ErrorCode.E00014, Assert.Throws<UserMessageException>(() => users.Update(new User { ID = "U1", Name = "Ann", Alias = "CC" })).Code);
+                using (var context = db.Manager().CreateEFContext())
+                {
+                    context.DeptAccessMatrix.Add(new DeptAccessMatrix { UserID = "U1", DepartmentID = "D2", AccessType = "Write" });
+                    context.SaveChanges();
+                }
+                Assert.Single(users.Refresh("U1").DeptAccessMatrix);
                 users.Update(new User { ID = "u1", Name = "Ann B", DepartmentID = "d3", IsAdmin = true, IsActive = true });
+                Assert.Empty(users.Get("U1").DeptAccessMatrix);
                 Users(db, new CurrentUser { ID = "U1", DepartmentID = "D3" }).Update(new User { ID = "C1", Name = "Carl", IsActive = false });
 
                 using (var context = db.Manager().CreateEFContext())
@@ -154,6 +161,10 @@ namespace Oblatec.Tests
                 Assert.Equal(new[] { "Analyst@P1", "Reviewer@D1" }, rolesOfU1());
                 new UserRoleManager(users, db.Manager(), new UserAccessor(db.Admin)).Revoke("reviewer", "u1");
                 Assert.Equal(new[] { "Analyst@P1" }, rolesOfU1());
+                dm.Assign("Analyst", "u1", null, new List<string> { "D1" });
+                dm.Assign("Reviewer", "u1", null, new List<string> { "D1" });
+                dm.Revoke("Reviewer", "u1", null, new List<string> { "D1" });
+                Assert.Equal(new[] { "Analyst@D1", "Analyst@P1" }, rolesOfU1());
             }
         }
 
@@ -191,6 +202,8 @@ namespace Oblatec.Tests
                     Assert.Equal(2, texts.Length);
                     Assert.Contains(texts, t => t.Contains("To: +4512345678") && t.Contains("Request sent from S1 [R0001]"));
                     Assert.Contains(texts, t => t.Contains("To: +4587654321") && t.Contains("was received by R1"));
+                    await sender.SendSmsAsync("+4511112222", "direct");
+                    Assert.Contains(WaitForFiles(outbox, 3), t => t.Contains("To: +4511112222") && t.Contains("direct"));
 
                     var first = db.Scalar("SELECT LastSessionStartedUtc FROM MD_UserLogon WHERE UserID = 'R1'");
                     await bus.SendLocal(new UserLoggedOnEvent { ID = "R1" });
@@ -228,6 +241,7 @@ namespace Oblatec.Tests
                 }
                 await Assert.ThrowsAsync<UserMessageException>(() => sender.SendEmailAsync("nobody", "x", "y"));
                 await Assert.ThrowsAsync<UserMessageException>(() => sender.SendSmsAsync("U1", "x"));
+                await Assert.ThrowsAsync<UserMessageException>(() => sender.SendSmsAsync("nobody", "x"));
                 await new MessageSender(users, new SettingsRepository(db.Settings())).SendEmailAsync("u1", "Off", "mail is off");
                 Assert.Equal(2, Directory.GetFiles(outbox).Length);
                 Directory.Delete(outbox, true);

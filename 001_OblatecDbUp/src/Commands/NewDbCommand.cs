@@ -2,6 +2,7 @@ using Oblatec.Core.DataAccess;
 using Oblatec.Core.DataAccess.Adapters;
 using Oblatec.Core.DataAccess.Model.CodeGen;
 using Oblatec.Core.Infrastructure;
+using System;
 
 namespace Oblatec.DbUp.Commands
 {
@@ -30,7 +31,7 @@ namespace Oblatec.DbUp.Commands
         }
       };
 
-      // An unrecognised DBMS matches no case, so nothing is created and true is still returned.
+      // An unrecognised DBMS throws before any connection work, as in the upgrade command.
       switch(_options.DBMS)
       {
         case "SQLITE":
@@ -54,6 +55,8 @@ namespace Oblatec.DbUp.Commands
             Upgrader.GetSqlServerUpgrader(_options).LogToConsole().Build().MarkAsExecuted();
           }
           break;
+        default:
+          throw new Exception("Unknown adapter: " + _options.DBMS);
       }
 
       return true;

@@ -31,7 +31,7 @@ namespace Oblatec.DbUp.Commands
       };
       global::DbUp.Builder.UpgradeEngineBuilder upgradeEngineBuilder = null;
       IDatabaseAdapter adapter = null;
-      // Unlike new-db, an unknown DBMS throws here before any connection work.
+      // An unknown DBMS throws here before any connection work.
       switch (_options.DBMS)
       {   
         case "SQLITE":

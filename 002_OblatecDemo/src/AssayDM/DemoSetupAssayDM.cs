@@ -139,7 +139,7 @@ namespace Oblatec.Demo.AssayDM
   ""dataType"": ""Float"",
   ""mustValidate"": false,
   ""isRequired"": false,
-  ""labelRegex"": ""Half Life (S)"",
+  ""labelRegex"": ""Half Life \\(S\\)"",
   ""inOrderForm"": false,
   ""inResultTemplate"": true
 },
@@ -215,7 +215,7 @@ namespace Oblatec.Demo.AssayDM
   ""dataType"": ""Float"",
   ""mustValidate"": false,
   ""isRequired"": false,
-  ""labelRegex"": ""Max Activity"",
+  ""labelRegex"": ""Solubility"",
   ""inOrderForm"": false,
   ""inResultTemplate"": true
 },
@@ -231,7 +231,7 @@ namespace Oblatec.Demo.AssayDM
   ""dataType"": ""Text"",
   ""mustValidate"": false,
   ""isRequired"": false,
-  ""labelRegex"": ""Half Life (S)"",
+  ""labelRegex"": ""Precipitate"",
   ""inOrderForm"": false,
   ""inResultTemplate"": true
 }

@@ -228,8 +228,7 @@ namespace Oblatec.Core.DataAccess.Adapters
             {
                 throw new Exception("Committing transaction without begin");
             }
-            // Commands must be disposed before the transaction ends. DisposeCommands also clears
-            // the whole list, not just the commands of this transaction.
+            // Commands must be disposed before the transaction ends.
             DisposeCommands(_transaction);
             _transaction.Commit();
             _transaction = null;
@@ -503,14 +502,14 @@ namespace Oblatec.Core.DataAccess.Adapters
         private void DisposeCommands(IDbTransaction currentTransaction = null)
         {
             // Dispose of all commands related to the current transaction, OR if no input all commands at all:
-            var commands = currentTransaction == null ? _commands : this._commands.Where(c => c.Transaction == currentTransaction);
+            var commands = (currentTransaction == null ? _commands : this._commands.Where(c => c.Transaction == currentTransaction)).ToList();
             foreach (var command in commands)
             {
                 command.Dispose();
             }
 
             // Clear out all those command references, since we disposed of them:
-            _commands.Clear();
+            _commands.RemoveAll(commands.Contains);
         }
     }
 }

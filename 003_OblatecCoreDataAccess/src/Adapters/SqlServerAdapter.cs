@@ -28,35 +28,34 @@ namespace Oblatec.Core.DataAccess.Adapters
 
         /// <summary>
         /// All requests are sent as one batch. Each UPDATE adds its count and writes the new values
-        /// into a table variable through OUTPUT. FirstValue is the new NextValue minus Count: 45
-        /// returned with Count 5 gives 40.
+        /// and its request's index into a table variable through OUTPUT. FirstValue is the new
+        /// NextValue minus Count: 45 returned with Count 5 gives 40.
         /// </summary>
         public override List<CreatedIDs> CreateIDs(List<CreatedIDs> requests)
         {
             var results = new List<CreatedIDs>();
             var statement = new StringBuilder();
-            statement.AppendLine("DECLARE @sequences TABLE ( ID VARCHAR(30), NextValue INT, MinDigits INT, Prefix VARCHAR(30) );");
+            statement.AppendLine("DECLARE @sequences TABLE ( ID VARCHAR(30), NextValue INT, MinDigits INT, Prefix VARCHAR(30), RequestIndex INT );");
 
             var updates = new List<object>();
             for (int i = 0; i < requests.Count; i++)
             {
                 var request = requests[i];
-                statement.AppendLine($"UPDATE Core_Sequence SET NextValue = NextValue + @count{i} OUTPUT INSERTED.ID, INSERTED.NextValue, INSERTED.MinDigits, INSERTED.Prefix INTO @sequences WHERE ID = @seq{i};");
+                statement.AppendLine($"UPDATE Core_Sequence SET NextValue = NextValue + @count{i} OUTPUT INSERTED.ID, INSERTED.NextValue, INSERTED.MinDigits, INSERTED.Prefix, {i} INTO @sequences WHERE ID = @seq{i};");
                 updates.Add($"@count{i}");
                 updates.Add(request.Count);
                 updates.Add($"@seq{i}");
                 updates.Add(request.SequenceID);
             }
 
-            statement.AppendLine("SELECT ID, NextValue, MinDigits, Prefix FROM @sequences;");
+            statement.AppendLine("SELECT ID, NextValue, MinDigits, Prefix, RequestIndex FROM @sequences ORDER BY RequestIndex;");
 
             using (var reader = ExecuteReader(statement.ToString(), updates.ToArray()))
             {
                 while (reader.Read())
                 {
-                    // Single throws if two requests share a SequenceID, since each would match
-                    // both rows.
-                    var request = requests.Single(r => r.SequenceID == reader.GetString(0));
+                    // Each row names its request, so two requests for one sequence get a block each.
+                    var request = requests[reader.GetInt32(4)];
                     results.Add(new CreatedIDs
                     {
                         SequenceID = reader.GetString(0),
@@ -87,9 +86,10 @@ namespace Oblatec.Core.DataAccess.Adapters
 
             foreach (var line in lines)
             {
-                if (line == "SQL_STATEMENT_SEPARATOR" && !string.IsNullOrWhiteSpace(statement.ToString()))
+                if (line == "SQL_STATEMENT_SEPARATOR")
                 {
-                    ExecuteNonQuery(statement.ToString(), parameters);
+                    if (!string.IsNullOrWhiteSpace(statement.ToString()))
+                        ExecuteNonQuery(statement.ToString(), parameters);
                     statement = new StringBuilder();
                 }
                 else
@@ -118,8 +118,8 @@ namespace Oblatec.Core.DataAccess.Adapters
         {
             var model = new Datamodel();
 
-            // The two left joins can repeat each column once per table constraint. PRIMARY_KEY is
-            // YES only on the row where the key column matches.
+            // The two left joins find the table's primary key and the column's place in it, so each
+            // column comes once. PRIMARY_KEY is YES only on a key column.
             using (var reader = ExecuteReader(@"
 SELECT c.table_name, 
        c.column_name, 
@@ -132,9 +132,9 @@ SELECT c.table_name,
        JOIN information_schema.tables AS t 
             ON t.table_schema = c.table_schema AND t.table_name = c.table_name
        LEFT JOIN INFORMATION_SCHEMA.TABLE_CONSTRAINTS as TC 
-            ON tc.TABLE_SCHEMA = c.TABLE_SCHEMA AND tc.TABLE_NAME = c.TABLE_NAME
+            ON tc.TABLE_SCHEMA = c.TABLE_SCHEMA AND tc.TABLE_NAME = c.TABLE_NAME AND tc.CONSTRAINT_TYPE = 'PRIMARY KEY'
        LEFT JOIN INFORMATION_SCHEMA.KEY_COLUMN_USAGE as KCU 
-            ON kcu.CONSTRAINT_NAME = tc.CONSTRAINT_NAME
+            ON kcu.CONSTRAINT_SCHEMA = tc.CONSTRAINT_SCHEMA AND kcu.CONSTRAINT_NAME = tc.CONSTRAINT_NAME AND kcu.COLUMN_NAME = c.COLUMN_NAME
  WHERE t.table_type IN ( 'BASE TABLE', 'VIEW' )
        AND t.table_schema = 'dbo'
 ORDER BY c.table_name, c.ordinal_position"))
@@ -167,10 +167,10 @@ ORDER BY c.table_name, c.ordinal_position"))
             foreach (var group in entities.GroupBy(e => e.Table))
             {
                 var table = group.Key;
-                DataTable dt = new DataTable();
+                using DataTable dt = new DataTable();
                 // Inside a transaction the bulk copy must use the same connection and transaction.
                 // Otherwise it opens its own connection from the connection string.
-                var bulkCopy = (Transaction != null)
+                using var bulkCopy = (Transaction != null)
                     ? new SqlBulkCopy((SqlConnection)Connection, SqlBulkCopyOptions.CheckConstraints | SqlBulkCopyOptions.FireTriggers, (SqlTransaction)Transaction)
                     : new SqlBulkCopy(_connectionString, SqlBulkCopyOptions.CheckConstraints | SqlBulkCopyOptions.FireTriggers);
                 bulkCopy.DestinationTableName = "dbo." + table.FullName;

@@ -317,7 +317,7 @@ namespace Oblatec.Core.DataAccess.Adapters
                 reader.GetString(1),
                 null,
                 reader.GetString(3) == "0",
-                reader.GetString(5) == "1");
+                reader.GetString(5) != "0");
             column.SetSqliteType(columnType);
             return column;
         }

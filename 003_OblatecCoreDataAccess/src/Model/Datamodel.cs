@@ -710,8 +710,8 @@ namespace Oblatec.Core.DataAccess.Model
         {
             return new Datamodel()
             {
-                Tables = Tables.Where(x => (_allowedAccessScopes.Any(a => x.ReadAccessScope.Contains(a))) || _allowedAccessScopes.Any(a => x.WriteAccessScope.Contains(a)) || x.ClassInheritsFrom == RESULT_ENTITY).ToList(),
-                Views = Views.Where(x => _allowedAccessScopes.Any(a => x.ReadAccessScope.Contains(a))).ToList()
+                Tables = Tables.Where(x => (_allowedAccessScopes.Any(a => x.ReadAccessScope?.Contains(a) == true)) || _allowedAccessScopes.Any(a => x.WriteAccessScope?.Contains(a) == true) || x.ClassInheritsFrom == RESULT_ENTITY).ToList(),
+                Views = Views.Where(x => _allowedAccessScopes.Any(a => x.ReadAccessScope?.Contains(a) == true)).ToList()
             };
         }
 

@@ -132,10 +132,9 @@ namespace Oblatec.Core.DataAccess.Model
                             if (expectedColumnType == "DECIMAL")
                                 expectedColumnSize = null;
                             // An error is raised only when both sizes are set and the expected one
-                            // is not MAX. For example, an actual size of 50 against an expected 30
-                            // is reported. Either size that is not an integer makes int.Parse
-                            // throw.
-                            if (!string.IsNullOrEmpty(actualColumnSize) && !string.IsNullOrEmpty(expectedColumnSize) && expectedColumnSize != "MAX" && int.Parse(actualColumnSize) > int.Parse(expectedColumnSize))
+                            // is not MAX. For example, an actual size of 50 or MAX against an
+                            // expected 30 is reported.
+                            if (!string.IsNullOrEmpty(actualColumnSize) && !string.IsNullOrEmpty(expectedColumnSize) && expectedColumnSize != "MAX" && (actualColumnSize == "MAX" || int.Parse(actualColumnSize) > int.Parse(expectedColumnSize)))
                                 Errors.Add("Cannot make size smaller of existing column: " + column.Name + " in table: " + column.Table.FullName);
 
                             break;

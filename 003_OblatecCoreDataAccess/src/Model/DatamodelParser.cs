@@ -144,9 +144,9 @@ namespace Oblatec.Core.DataAccess.Model
                 }
 
                 // auto create the project associated entities
-                switch (table.ProjectAssocation)
+                switch (table.ProjectAssocation.ToLowerInvariant())
                 {
-                    case "Multi":
+                    case "multi":
                     {
                         // Project:Multi adds a separate association table named after the entity
                         // with a "_Project" suffix. It links ProjectID to EntityID, and EntityID
@@ -172,7 +172,7 @@ namespace Oblatec.Core.DataAccess.Model
                         // to _model.Tables while enumerating it would throw.
                         break; 
                     }
-                    case "Single":
+                    case "single":
                         // Project:Single adds a nullable ProjectID foreign key to Project on the
                         // table itself.
                         table.Columns.Add(new Datamodel.Column(table, "ProjectID", "VARCHAR(30)", true, false, false, "Project", false));

@@ -38,9 +38,9 @@ namespace Oblatec.Core.DataAccess.Model
                 //End of the line
                 else if (c == '\n' || c == '\r')
                     FinishLine();
-                //In a comment so just add
+                //In a comment the character is dropped
                 else if (isInComment)
-                    AddChar(c);
+                    continue;
                 //in a whitespace, only makes sense as a new token if its outside brackets
                 else if (char.IsWhiteSpace(c))
                      FinishToken();
@@ -66,7 +66,7 @@ namespace Oblatec.Core.DataAccess.Model
 
             currentToken.Text += c;
             // Once "//" is found, the token is removed from the line. The characters that follow
-            // go into that detached token until the line ends.
+            // are dropped until the line ends.
             if (currentToken.Text.StartsWith("//"))
             {
                 isInComment = true;

@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Security;
 using System.Text;
+using System.Xml;
 using Oblatec.Core.DataAccess.Model;
 using Oblatec.Core.DataAccess.Queries;
 using Oblatec.Core.DataAccess.Queries.Definitions;
@@ -18,11 +21,17 @@ namespace Oblatec.Core.DataAccess.OData
 
 		/// <summary>
 		/// Escapes the five XML special characters so names and values can go into both text and
-		/// attribute content; null becomes an empty string, not "null".
+		/// attribute content; null becomes an empty string, not "null". Booleans, dates and numbers
+		/// take the XML form of their Edm type.
 		/// </summary>
 		private static string XmlText(object value)
 		{
-			return value == null ? string.Empty : SecurityElement.Escape(value.ToString());
+			return value == null ? string.Empty : SecurityElement.Escape(value switch
+			{
+				bool b => XmlConvert.ToString(b),
+				DateTime d => XmlConvert.ToString(new DateTimeOffset(d)),
+				_ => Convert.ToString(value, CultureInfo.InvariantCulture)
+			});
 		}
 
 		public override string GetRootAtomFeed(string hostname)
@@ -78,7 +87,7 @@ namespace Oblatec.Core.DataAccess.OData
 					result.Append("<content type=\"application/xml\">");
 					result.Append("<m:properties>");
 
-					foreach (var column in definition.View.Columns.Where(x => x.ClrType == "string"))
+					foreach (var column in definition.View.Columns)
 					{
 						result.Append("<d:" + column.Name + " m:type=\"" + column.EdmType + "\"");
 						var value = row[column.Name];

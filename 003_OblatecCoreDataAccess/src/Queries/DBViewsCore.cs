@@ -266,7 +266,7 @@ JOIN dbo.WFM_Step s ON s.ID = rs.OriginID
 VIEW: AuditTrailSteps
     Read: Admin,DataManager
 SELECT s.*
-FROM dbo.WFM_Step s
+FROM Audit.WFM_Step s
 
 VIEW: AuditTrailSamples
     Read: Admin,DataManager

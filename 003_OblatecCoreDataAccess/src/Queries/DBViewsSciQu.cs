@@ -26,8 +26,9 @@ SELECT eURS.Name AS URSName, eURS.Status AS URSStatus,
 FROM SciQu_ValEntry AS eURS
 LEFT JOIN SciQu_ValEntryRef AS refFS ON refFS.ParentID = eURS.ID AND refFS.Type = 'FS2URS'
 LEFT JOIN SciQu_ValEntry AS eFS ON eFS.ID = refFS.ChildID AND eFS.Type = 'FSClaim'
-LEFT JOIN SciQu_ValEntryRef AS refDS ON refDS.ParentID = eURS.ID OR refDS.ParentID = eFS.ID
-LEFT JOIN SciQu_ValEntry AS eDS ON eDS.ID = refDS.ChildID AND eDS.Type = 'DSClaim'
+LEFT JOIN (SciQu_ValEntryRef AS refDS
+  JOIN SciQu_ValEntry AS eDS ON eDS.ID = refDS.ChildID AND eDS.Type = 'DSClaim')
+  ON refDS.ParentID = eURS.ID OR refDS.ParentID = eFS.ID
 
     VIEW: ValParentClaims
     Read: All

@@ -325,8 +325,8 @@ namespace Oblatec.Core.DataAccess.Queries
 				JArray rowsArray = new JArray();
 				foreach (JToken subRow in docValue["timeSeries"])
 				{
-					//Skip rows with fewer than three values
-					if(subRow.Count() < 3)
+					//Skip rows that lack one of the requested columns
+					if(operation.Columns.Any(c => subRow.Count() <= columnIndexes[c]))
 						continue;
 
 					object[] x = operation.Columns.Select(c => subRow[columnIndexes[c]]).ToArray();

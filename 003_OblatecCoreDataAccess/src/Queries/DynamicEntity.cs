@@ -42,12 +42,10 @@ namespace Oblatec.Core.DataAccess.Queries
 		{
 		}
 
-		/// <summary>
-		/// The state argument is not stored; State keeps its default, which is Query.
-		/// </summary>
 		public DynamicEntity(Model.Datamodel.Table table, EntityState state = EntityState.Query) : this()
 		{
 			Table = table;
+			State = state;
 		}
 
 		public List<DynamicEntity> GetList(string fieldName)

@@ -470,10 +470,11 @@ namespace Oblatec.Core.DataAccess.Queries
             {
                 return;
             }
-            // Only one branch is followed: when Left is set the Right side is never validated.
+            // A combined filter validates both its sides.
             if (filter.Left != null)
             {
                 ValidateFilter(filter.Left);
+                ValidateFilter(filter.Right);
             }
             else if (filter.Right != null)
             {

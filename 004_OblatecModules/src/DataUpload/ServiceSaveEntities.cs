@@ -114,9 +114,9 @@ namespace Oblatec.Modules.DataUpload
                     _adapter.InsertEntities(_entitiesToInsert);
                     _adapter.UpdateEntities(_entitiesToUpdate);
 
-                    // The database transaction commits before the file context saves. If
-                    // SaveChanges fails, the catch still calls RollbackTransaction on an already
-                    // committed transaction.
+                    // The database transaction commits before the file context saves, because
+                    // SQLite locks the database for the open transaction. If SaveChanges fails,
+                    // the committed transaction is not rolled back.
                     _adapter.CommitTransaction();
                     _db?.SaveChanges();
 
@@ -124,9 +124,9 @@ namespace Oblatec.Modules.DataUpload
                 }
                 catch
                 {
-                    // Any failure, including the validation exceptions, undoes all inserts and
-                    // updates in this batch.
-                    _adapter.RollbackTransaction();
+                    // Any failure before the commit, including the validation exceptions, undoes
+                    // all inserts and updates in this batch.
+                    if (_adapter.Transaction != null) _adapter.RollbackTransaction();
                     throw;
                 }
                 finally
@@ -396,9 +396,8 @@ namespace Oblatec.Modules.DataUpload
                     var eClassName = lookupDefinition.GetValue("eClass", StringComparison.InvariantCultureIgnoreCase);
 
                     // The alias must be present and start with '#', because only '#' values are
-                    // translated. An empty alias string fails the [0] index rather than this
-                    // check.
-                    if (alias?.Value<string>()?[0] != '#' || eClassName == null) throw new UserMessageException(ErrorCode.VALIDATION_REQUIRED_PROPERTY_MISSING, "alias and eClass must be set, and alias must start with a '#' in lookup: " + lookupDefinition);
+                    // translated.
+                    if (alias?.Value<string>()?.StartsWith('#') != true || eClassName == null) throw new UserMessageException(ErrorCode.VALIDATION_REQUIRED_PROPERTY_MISSING, "alias and eClass must be set, and alias must start with a '#' in lookup: " + lookupDefinition);
 
                     var lookupEntity = new DynamicEntity(_model.FindTable(eClassName.Value<string>()), DynamicEntity.EntityState.Query);
                     foreach (var fieldPair in lookupDefinition)
@@ -434,7 +433,7 @@ namespace Oblatec.Modules.DataUpload
         private void ReplaceIDAliases(List<DynamicEntity> entities)
         {
             var generateNewIDs = entities
-                .Where(e => e.ID?[0] == '#');
+                .Where(e => e.ID?.StartsWith('#') == true);
 
             var groupedEntities = generateNewIDs.GroupBy(ks => ks.Table).Select(group => new CreatedIDs
                 { EClass = group.Key.Name, Count = group.Count() });
@@ -478,7 +477,7 @@ namespace Oblatec.Modules.DataUpload
         {
             // JSON columns are excluded so that JSON text starting with '#' is never treated as an
             // alias.
-            return column.IsStringType && column.Type != "JSON" && entity.HasField(column.Name) && entity.Value<string>(column.Name)?[0] == '#';
+            return column.IsStringType && column.Type != "JSON" && entity.HasField(column.Name) && entity.Value<string>(column.Name)?.StartsWith('#') == true;
         }
 
 

@@ -69,7 +69,7 @@ namespace Oblatec.Modules.Manager
                 {
                     CheckWritePermission(projectId, adapter);
                     
-                    if (String.IsNullOrEmpty(accessType) || (String.IsNullOrEmpty(userID) && String.IsNullOrEmpty(departmentID)))
+                    if (String.IsNullOrWhiteSpace(accessType) || (String.IsNullOrEmpty(userID) && String.IsNullOrEmpty(departmentID)))
                     {
                         throw new UserMessageException(ErrorCode.MissingParameters,
                             "userID or departmentID or accessType missing from input", "");

@@ -175,10 +175,10 @@ namespace Oblatec.Core.DataAccess.Model.CodeGen {
         sb.AppL("CREATE SEQUENCE SeqA_{0};", table.Name);
         sb.AppL("/\n");
         sb.AppL("CREATE OR REPLACE TRIGGER TrgIA_{0}", table.Name);
-        sb.AppL("  BEFORE INSERT ON {0}", table.FullName);
+        sb.AppL("  BEFORE INSERT ON A_{0}", table.Name);
         sb.AppL("  FOR EACH ROW");
         sb.AppL("BEGIN");
-        sb.AppL("  SELECT SeqA_{0}.nextval INTO :new.id FROM dual;", table.FullName);
+        sb.AppL("  SELECT SeqA_{0}.nextval INTO :new.AuditID FROM dual;", table.Name);
         sb.AppL("END;");
         sb.AppL("/\n");
       }

@@ -161,10 +161,11 @@ namespace Oblatec.Core.DataAccess.Model.CodeGen
                 var newCol = item.Item1;
                 var existingCol = item.Item2;
 
-                // The constraint name is built from the table group and name only, not the column.
-                // For example, group Lab and table Sample give DF_Lab_Sample. It is dropped first
-                // because SQL Server will not alter a column that still has a default bound to it.
-                string DF_Name = "DF_" + existingCol.Table.Group + "_" + existingCol.Table.Name;
+                // The constraint name is built from the table group, name and column. For example,
+                // group Lab, table Sample and column Grade give DF_Lab_Sample_Grade. It is dropped
+                // first because SQL Server will not alter a column that still has a default bound
+                // to it.
+                string DF_Name = "DF_" + existingCol.Table.Group + "_" + existingCol.Table.Name + "_" + existingCol.Name;
 
                 sb.AppendLine("IF EXISTS(SELECT * FROM sys.objects WHERE type = 'D' AND name = '"+DF_Name+"')");
                 sb.AppendLine("BEGIN");

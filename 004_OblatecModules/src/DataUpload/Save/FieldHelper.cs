@@ -21,7 +21,7 @@ namespace Oblatec.Modules.DataUpload.Save {
     }
 
     /// <summary>
-    /// Sets all columns with a default value that was not set on the entity already.
+    /// Sets all columns with a default value that the entity left unset or null.
     /// </summary>
     public static void SetNotNullDefaultColumns(DynamicEntity entity) {
       foreach (var column in entity.Table.Columns.Where(c => !c.AllowNull && !string.IsNullOrEmpty(c.DefaultValue) && (!entity.HasField(c.Name) || entity.Value(c.Name) == null))) {
@@ -32,7 +32,7 @@ namespace Oblatec.Modules.DataUpload.Save {
         else if (column.ClrType == "int") { value = int.Parse(column.DefaultValue); }
         else if (column.ClrType == "string") { value = column.DefaultValue.Substring(1, column.DefaultValue.Length - 2); }
 
-        SetDefault(entity, column.Name, value);
+        entity[column.Name] = value;
       }
     }
 

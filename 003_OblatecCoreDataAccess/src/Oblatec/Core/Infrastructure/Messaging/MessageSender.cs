@@ -52,9 +52,10 @@ namespace Oblatec.Core.Infrastructure.Messaging
         public async Task SendSmsAsync(string userIDOrEmailOrPhone, string message)
         {
             var user = _users.Find(userIDOrEmailOrPhone);
-            if (string.IsNullOrWhiteSpace(user.Phone) || user.Phone[0] != '+')
+            var phone = user != null ? user.Phone : userIDOrEmailOrPhone;
+            if (string.IsNullOrWhiteSpace(phone) || phone[0] != '+')
             {
-                throw new UserMessageException("Missing or invalid phone number for user: " + user.ID);
+                throw new UserMessageException("Missing or invalid phone number for user: " + (user?.ID ?? userIDOrEmailOrPhone));
             }
 
             string accountSid = "TWILIO-ACCOUNT-SID";
@@ -67,14 +68,14 @@ namespace Oblatec.Core.Infrastructure.Messaging
             request.Credentials = new NetworkCredential(accountSid, authToken);
             request.ContentType = "application/x-www-form-urlencoded";
 
-            var data = $"From=%2B15555550100&To={WebUtility.UrlEncode(user.Phone)}&Body={WebUtility.UrlEncode(message)}";
+            var data = $"From=%2B15555550100&To={WebUtility.UrlEncode(phone)}&Body={WebUtility.UrlEncode(message)}";
             var byteArray = Encoding.UTF8.GetBytes(data);
 
 
-            System.IO.Stream dataStream = await request.GetRequestStreamAsync();
-            dataStream.Write(byteArray, 0, byteArray.Length);
+            using (System.IO.Stream dataStream = await request.GetRequestStreamAsync())
+                dataStream.Write(byteArray, 0, byteArray.Length);
 
-            await request.GetResponseAsync();
+            (await request.GetResponseAsync()).Dispose();
         }
 
         

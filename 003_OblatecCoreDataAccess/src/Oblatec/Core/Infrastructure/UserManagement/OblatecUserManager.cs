@@ -189,7 +189,8 @@ namespace Oblatec.Core.Infrastructure.UserManagement
                 SetCachecList(users);
             }
 
-            return Find(updatedUser.ID);
+            // The cached user takes the access rows again, as a move of department deletes some.
+            return Refresh(updatedUser.ID);
         }
 
         private void CreateDepartmentIfNotExists(DataAccess.OblatecDBContext db, string departmentID)
