@@ -1,9 +1,11 @@
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using Oblatec.Core.DataAccess.Model;
 using Oblatec.Core.Infrastructure;
 using Oblatec.Core.Settings;
 using Oblatec.Demo.AssayDM;
 using Oblatec.Demo.DemoManager;
+using Oblatec.DbUp.Commands;
 using Oblatec.Modules.DataUpload;
 using Xunit;
 
@@ -92,8 +94,8 @@ namespace Oblatec.Tests
             using (var db = new TestDatabase())
             {
                 var note = db.Model.FindTable("Note");
-                note.Columns.Add(new Oblatec.Core.DataAccess.Model.Datamodel.Column(note, "Topic", "NVARCHAR(50)", false, false, false) { DefaultValue = "'n/a'" });
-                new Oblatec.DbUp.Commands.NewDbCommand(db.Options(db.Model)).Execute();
+                note.Columns.Add(new Datamodel.Column(note, "Topic", "NVARCHAR(50)", false, false, false) { DefaultValue = "'n/a'" });
+                new NewDbCommand(db.Options(db.Model)).Execute();
                 db.Save(@"{ entities: [ { eClass: 'Note', name: 'A', subjectID: 'X', subjectClass: 'Y' }, { eClass: 'Note', name: 'B', subjectID: 'X', subjectClass: 'Y', topic: null } ] }");
                 Assert.Equal(2, db.Count("SELECT COUNT(*) FROM Core_Note WHERE Topic = 'n/a'"));
             }
