@@ -29,27 +29,27 @@ namespace Oblatec.DbUp
 			var missingTables = _differences.MissingTables.ToList();
 			// New tables get their audit tables, triggers and sequences in the same script, so
 			// none of them exists without the others.
-			string script1 = _codegen.GenerateTables(missingTables) + _codegen.GenerateAuditTables(missingTables) + _codegen.GenerateAuditTriggers(missingTables) + _codegen.UpsertSequences(missingTables);
-			_adapter.ExecuteMultiStatementSql(script1);
+			string newTablesScript = _codegen.GenerateTables(missingTables) + _codegen.GenerateAuditTables(missingTables) + _codegen.GenerateAuditTriggers(missingTables) + _codegen.UpsertSequences(missingTables);
+			_adapter.ExecuteMultiStatementSql(newTablesScript);
 
 			// We need to update sequences that are not in the modified tables
 			var missingSequences = _differences.MissingSequences.ToList();
 			_adapter.ExecuteMultiStatementSql(_codegen.UpsertSequences(missingSequences));
 
-			string script2 = _codegen.GenerateMissingColumns(_differences);
-			_adapter.ExecuteMultiStatementSql(script2);
+			string missingColumnsScript = _codegen.GenerateMissingColumns(_differences);
+			_adapter.ExecuteMultiStatementSql(missingColumnsScript);
 
 			var tablesModifiedWithMissingColumns = _differences.MissingColumns.Select(c => c.Table).Distinct().ToList();
 
 			// Triggers are regenerated for tables that gained columns, so the triggers also cover
 			// the new columns.
-			string script3 = _codegen.GenerateAuditTriggers(tablesModifiedWithMissingColumns);
-			_adapter.ExecuteMultiStatementSql(script3);
+			string triggersScript = _codegen.GenerateAuditTriggers(tablesModifiedWithMissingColumns);
+			_adapter.ExecuteMultiStatementSql(triggersScript);
 
 			// Column changes that flip primary-key status are left out and never altered here.
 			var goodDifferences = _differences.DifferentColumns.Where(x => x.Item1.IsPrimaryKey == x.Item2.IsPrimaryKey);
-			string script4 = _codegen.GenerateAlterColumns(goodDifferences.ToList());
-			_adapter.ExecuteMultiStatementSql(script4);
+			string alterColumnsScript = _codegen.GenerateAlterColumns(goodDifferences.ToList());
+			_adapter.ExecuteMultiStatementSql(alterColumnsScript);
 
 			// Create the audit tables
 			_adapter.ExecuteMultiStatementSql(_codegen.GenerateAuditTables(_model.Tables));

@@ -73,7 +73,7 @@ namespace Oblatec.DbUp.Commands
         var differences = new DatamodelDifferences(_options.Model, adapter.LoadDatabaseTables(), _options.DBMS, adapter);
         if (differences.Errors.Any())
         {
-          throw new CommandException($"Some of the existing columns cannot be upgraded:\r\n" + string.Join("\n  ", differences.Errors));
+          throw new CommandException("Some of the existing columns cannot be upgraded:\r\n" + string.Join("\n  ", differences.Errors));
         }
         (new DynamicUpgrade(adapter, codegen, differences, _options.Model)).Execute();
 
@@ -158,10 +158,10 @@ namespace Oblatec.DbUp.Commands
         {
           Write("Re-seed data");
           //Load data
-                    string isd = codegen.InsertSeedData();
-                    if (!string.IsNullOrEmpty(isd))
+                    string seedSql = codegen.InsertSeedData();
+                    if (!string.IsNullOrEmpty(seedSql))
           {
-            adapter.ExecuteMultiStatementSql(isd);
+            adapter.ExecuteMultiStatementSql(seedSql);
           }
         }
 
