@@ -243,15 +243,13 @@ namespace Oblatec.Demo.AssayDM
         {
             // The null user manager and the false flag are passed on to ServiceSaveEntities as
             // they are.
-            var d = new ServiceSaveEntities(dam, model, currentUserAccessor, settings, (IOblatecUserManager)null, false);
+            var saveEntities = new ServiceSaveEntities(dam, model, currentUserAccessor, settings, null, false);
 
-            var j = JObject.Parse(DemoSetupAssayDM.JSON_REQUEST_INBOXES);
-         
-            d.Save(j);
+            saveEntities.Save(JObject.Parse(DemoSetupAssayDM.JSON_REQUEST_INBOXES));
 
             // Methods are saved after the inboxes, each in its own Save call, so the inboxes are
             // already stored if this second save fails.
-            d.Save(JObject.Parse(DemoSetupAssayDM.JSON_METHODS));
+            saveEntities.Save(JObject.Parse(DemoSetupAssayDM.JSON_METHODS));
 
         }
 

@@ -57,18 +57,17 @@ namespace Oblatec.Demo.DemoManager
         /// </summary>
         void ResetTables(IEnumerable<Datamodel.Table> tables)
         {
-            IDatamodelCodegenDatabase cg = null;
+            IDatamodelCodegenDatabase codegen = null;
 
-            string s = _settings.Database.DBMS;
-            // The DBMS value is matched exactly, so a lower-case setting such as "sqlite" leaves
-            // cg null.
-            switch (s)
+            // The DBMS value is matched exactly, so a value other than these two leaves codegen
+            // null.
+            switch (_settings.Database.DBMS)
             {
                 case "SQLITE":
-                    cg = new DatamodelCodegenSqlite(_settings);
+                    codegen = new DatamodelCodegenSqlite(_settings);
                     break;
                 case "SQLSERVER":
-                    cg = new DatamodelCodegenSqlServer(_settings);
+                    codegen = new DatamodelCodegenSqlServer(_settings);
                     break;
             }
 
@@ -76,14 +75,14 @@ namespace Oblatec.Demo.DemoManager
             {
                 // Core_Sequence is matched by exact, case-sensitive name and is always left out,
                 // even when its group or full name was requested, so the sequence table keeps its
-                // values. If cg is still null because DBMS was neither SQLITE nor SQLSERVER, this
-                // call throws NullReferenceException.
-                var truncatedTables = cg.TruncateTables(tables.Where(t => t.FullName != "Core_Sequence"));
+                // values. If codegen is still null because DBMS was neither SQLITE nor SQLSERVER,
+                // this call throws NullReferenceException.
+                var truncateSql = codegen.TruncateTables(tables.Where(t => t.FullName != "Core_Sequence"));
 
                 // A null or empty script means no table SQL was produced, so nothing is executed.
-                if (!string.IsNullOrEmpty(truncatedTables))
+                if (!string.IsNullOrEmpty(truncateSql))
                 {
-                    adapter.ExecuteNonQuery(truncatedTables);
+                    adapter.ExecuteNonQuery(truncateSql);
                 }
             }
         }
