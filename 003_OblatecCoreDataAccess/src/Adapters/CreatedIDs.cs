@@ -37,8 +37,7 @@ namespace Oblatec.Core.DataAccess.Adapters
         /// </summary>
         public string Get(int index)
         {
-            var i = this.FirstValue + index;
-            var v = i.ToString();
+            var v = (this.FirstValue + index).ToString();
             while (v.Length < this.MinDigits)
             {
                 v = "0" + v;

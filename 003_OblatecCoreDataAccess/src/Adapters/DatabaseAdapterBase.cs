@@ -37,12 +37,12 @@ namespace Oblatec.Core.DataAccess.Adapters
         protected DatabaseAdapterBase(IDbConnection connection,
                                       Datamodel model,
                                       ICurrentUserAccessor currentUserAccessor,
-                                      SqlBuilder sqlBuiler)
+                                      SqlBuilder sqlBuilder)
         {
             _connection = connection;
             _model = model;
             _currentUserAccessor = currentUserAccessor;
-            _sqlBuilder = sqlBuiler;
+            _sqlBuilder = sqlBuilder;
             // The connection is opened at construction; CreateCommand reopens it if it has been
             // closed since.
             _connection.Open();
@@ -94,7 +94,7 @@ namespace Oblatec.Core.DataAccess.Adapters
 
         protected virtual void SetValueOnRecordField(System.Reflection.PropertyInfo propertyInfo, object entity, Object value)
         {
-            propertyInfo.SetValue((dynamic) entity, value);
+            propertyInfo.SetValue(entity, value);
         }
 
         /// <summary>

@@ -184,7 +184,7 @@ ORDER BY c.table_name, c.ordinal_position"))
                 {
                     // The values follow table.Columns order, matching the DataTable columns added
                     // above. Fields missing from an entity become null.
-                    var columns = table.Columns.Select(c => (object)((entity.HasField(c.Name)) ? entity.Value(c.Name) : null));
+                    var columns = table.Columns.Select(c => (entity.HasField(c.Name)) ? entity.Value(c.Name) : null);
 	                dt.Rows.Add(columns.ToArray());
                 }
                 // Each table group is written with a single WriteToServer call.

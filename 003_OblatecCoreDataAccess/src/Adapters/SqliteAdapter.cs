@@ -211,9 +211,9 @@ namespace Oblatec.Core.DataAccess.Adapters
                 int hour = System.Convert.ToInt32(match.Groups[4].Value);
                 int minute = System.Convert.ToInt32(match.Groups[5].Value);
                 int second = System.Convert.ToInt32(match.Groups[6].Value);
-                int dotnetSecond = System.Convert.ToInt32(match.Groups[7].Value);
+                int millisecond = System.Convert.ToInt32(match.Groups[7].Value);
 
-                return new DateTime(year, month, day, hour, minute, second, dotnetSecond);
+                return new DateTime(year, month, day, hour, minute, second, millisecond);
             }
 
             pattern = @"(\d{4})-(\d{2})-(\d{2}) (\d{2}):(\d{2}):(\d{2})";
@@ -262,11 +262,11 @@ namespace Oblatec.Core.DataAccess.Adapters
             Datamodel.Table table = model.Tables.Single(t => t.FullName == fullName);
 
             // PRAGMA table_info will get table columns, names and types.
-            using (var reader1 = ExecuteReader("PRAGMA table_info(" + fullName + ")"))
+            using (var reader = ExecuteReader("PRAGMA table_info(" + fullName + ")"))
             {
-                while (reader1.Read())
+                while (reader.Read())
                 {
-                    Datamodel.Column column = CreateColumnFromTableInfoRow(reader1);
+                    Datamodel.Column column = CreateColumnFromTableInfoRow(reader);
                     column.Table = table;
                     table.Columns.Add(column);
                 }
@@ -295,11 +295,11 @@ namespace Oblatec.Core.DataAccess.Adapters
             var view = model.Views.Single(t => t.Name == viewName && t.Group == group);
 
             // PRAGMA table_info will get table columns, names and types.
-            using (var reader1 = ExecuteReader("PRAGMA table_info(" + fullName + ")"))
+            using (var reader = ExecuteReader("PRAGMA table_info(" + fullName + ")"))
             {
-                while (reader1.Read())
+                while (reader.Read())
                 {
-                    view.Columns.Add(CreateColumnFromTableInfoRow(reader1));
+                    view.Columns.Add(CreateColumnFromTableInfoRow(reader));
                 }
             }
         }
