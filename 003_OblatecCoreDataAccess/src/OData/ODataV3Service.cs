@@ -65,14 +65,14 @@ namespace Oblatec.Core.DataAccess.OData
 			// this block.
 			using (var adapter = _dam.CreateAdapter())
 			{
-				var rows = adapter.ExecuteQueryDefinition(definition);
+				var queryResult = adapter.ExecuteQueryDefinition(definition);
 				StringBuilder result = new StringBuilder();
 				result.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
 				result.Append("<feed xml:base=\"" + XmlText(hostname) +"/ODataV3/\" xmlns=\"http://www.w3.org/2005/Atom\" xmlns:d=\"http://schemas.microsoft.com/ado/2007/08/dataservices\" xmlns:m=\"http://schemas.microsoft.com/ado/2007/08/dataservices/metadata\">");
 				result.Append("<id>" + XmlText(hostname) + "/odata/" + XmlText(definition.View.Name) + "</id>");
 				result.Append("<title type=\"text\">" + XmlText(definition.View.Name) + "</title>");
 				result.Append("<link rel=\"self\" title=\"" + XmlText(definition.View.Name) + "\" href=\"" + XmlText(definition.View.Name) + "\" />");
-				foreach (var row in rows.Rows)
+				foreach (var row in queryResult.Rows)
 				{
 					result.Append("<entry>");
 					// Each row must have an "ID" column; its value keys both the entry id and the

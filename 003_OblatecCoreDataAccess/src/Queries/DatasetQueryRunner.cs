@@ -12,7 +12,7 @@ using static Oblatec.Core.DataAccess.Queries.QueryDefinition;
 namespace Oblatec.Core.DataAccess.Queries
 {
 	/// <summary>
-	/// The DatasetQueryPipeline receives queries JSON, validates them, runs the query, post-processes and
+	/// The DatasetQueryRunner receives queries JSON, validates them, runs the query, post-processes and
 	/// then returns the JSON.
 	///
 	/// 1. Validates queries so that the possibility for attacks are non-existent
@@ -297,10 +297,10 @@ namespace Oblatec.Core.DataAccess.Queries
 				return;
 
 			//Iterate through all rows or documents
-			foreach (DynamicEntity docColumn in rows)
+			foreach (DynamicEntity document in rows)
 			{
 				//Retrieve the value of the timeseries (JRaw)
-				JToken docValue = (JToken) docColumn[operation.Field.LC()];
+				JToken docValue = (JToken) document[operation.Field.LC()];
 
 				JToken colTitles = docValue["colTitles"];
 				//Find index of all required columns
@@ -329,12 +329,11 @@ namespace Oblatec.Core.DataAccess.Queries
 					if(operation.Columns.Any(c => subRow.Count() <= columnIndexes[c]))
 						continue;
 
-					object[] x = operation.Columns.Select(c => subRow[columnIndexes[c]]).ToArray();
-					JArray newRow = new JArray(x);
-					rowsArray.Add(newRow);
+					object[] values = operation.Columns.Select(c => subRow[columnIndexes[c]]).ToArray();
+					rowsArray.Add(new JArray(values));
 				}
 				finalDoc["timeSeries"] = rowsArray;
-				docColumn[operation.Field.LC()] = finalDoc;
+				document[operation.Field.LC()] = finalDoc;
 			}
 		}
 

@@ -42,7 +42,7 @@ namespace Oblatec.Core.DataAccess.Queries
         private dynamic Lookup(String alias)
         {
             // Takes the first scope holding the alias, so the innermost definition wins.
-            dynamic scope = scopeContent.FirstOrDefault(x => x.ContainsKey(alias));
+            var scope = scopeContent.FirstOrDefault(x => x.ContainsKey(alias));
 
             if(scope == null)
                 throw new UserMessageException("Undefined alias: " + alias);
@@ -56,13 +56,13 @@ namespace Oblatec.Core.DataAccess.Queries
         /// </summary>
         public List<string> ProcessArrayLookup(string lookup)
         {
-            var validation = lookup.Split('.');
+            var segments = lookup.Split('.');
 
-            if (validation.Length < 2)
+            if (segments.Length < 2)
                 throw new UserMessageException("Invalid collection reference: " + lookup);
 
-            var alias = validation[0];
-            var fieldName = validation[1].ToLowerInvariant();
+            var alias = segments[0];
+            var fieldName = segments[1].ToLowerInvariant();
 
             // The alias must be bound to a List<DynamicEntity>, otherwise the cast throws.
             List<DynamicEntity> entities = (List<DynamicEntity>)Lookup(alias);
@@ -72,10 +72,8 @@ namespace Oblatec.Core.DataAccess.Queries
             if (entities.Count == 0)
                 return values;
 
-            foreach (dynamic entityDyn in entities)
+            foreach (var entity in entities)
             {
-                var entity = entityDyn as DynamicEntity;
-
                 // Single throws when the entity has no field of this name, or more than one
                 // matching it case-insensitively.
                 var field = entity.Single(x => x.Key.Equals(fieldName, StringComparison.InvariantCultureIgnoreCase));
@@ -86,12 +84,12 @@ namespace Oblatec.Core.DataAccess.Queries
                 {
                     value = (string) field.Value;
                 }
-                else if (validation.Length > 2 && field.Value is JObject)
+                else if (segments.Length > 2 && field.Value is JObject)
                 {
                     // Segments after the field form the JSON path, e.g. "a.data.x.y" selects "x.y"
                     // from the data object.
-                    var jtoken = string.Join('.', validation.Skip(2));
-                    value = (string)((JObject)field.Value).SelectToken(jtoken);
+                    var jsonPath = string.Join('.', segments.Skip(2));
+                    value = (string)((JObject)field.Value).SelectToken(jsonPath);
                 }
 
                 // Fields that are neither strings nor JObjects with a path, and paths that find
@@ -127,9 +125,7 @@ namespace Oblatec.Core.DataAccess.Queries
             var alias = match.Groups[1].Value;
             var fieldName = match.Groups[2].Value;
 
-            dynamic entityDyn = Lookup(alias);
-
-            var entity = (DynamicEntity)entityDyn;
+            var entity = (DynamicEntity)Lookup(alias);
 
             // Returns null when the field's value is not a string.
             return entity.Single(x => x.Key.Equals(fieldName, StringComparison.InvariantCultureIgnoreCase)).Value as string;

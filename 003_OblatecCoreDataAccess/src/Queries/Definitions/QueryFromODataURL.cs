@@ -122,18 +122,18 @@ namespace Oblatec.Core.DataAccess.Queries.Definitions {
                 var inMatch = filterInRegex.Match(part);
                 var match = filterRegex.Match(part);
                 if (inMatch.Success) {
-                    List<String> val = null;
+                    List<String> values = null;
                     var valuesStr = inMatch.Groups[2].ToString();
                     if (filterTextValueRegex.IsMatch(valuesStr)) {
                         // Quoted lists are split on "','" after spaces after commas are removed,
                         // so "('a', 'b')" gives a and b.
-                        val = filterTextSep.Replace(valuesStr, "',").Split("','").Select(v => v.Trim().TrimStart('\'').TrimEnd('\'')).ToList();
+                        values = filterTextSep.Replace(valuesStr, "',").Split("','").Select(v => v.Trim().TrimStart('\'').TrimEnd('\'')).ToList();
                     }
                     else if (filterNumberValueRegex.IsMatch(valuesStr)) {
-                        val = valuesStr.Split(',').Select(v => v.Trim()).ToList();
+                        values = valuesStr.Split(',').Select(v => v.Trim()).ToList();
                     }
                     // When the list matches neither quoted nor numeric form, the values stay null.
-                    filter = new Filter(GetField(inMatch.Groups[1].ToString()), "in", val);
+                    filter = new Filter(GetField(inMatch.Groups[1].ToString()), "in", values);
                 }
                 else if (match.Success) {
                     filter = new Filter(GetField(match.Groups[1].ToString()), match.Groups[2].ToString().ToLowerInvariant(), match.Groups[3].ToString());
