@@ -72,13 +72,12 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
 
             sql.AppendLine($"DELETE FROM {table.FullName} WHERE id = @DeleteID");
             sql.AppendLine("SQL_STATEMENT_SEPARATOR");
-            string s = sql.ToString();
-            List<object> p = new List<object>();
+            List<object> parameters = new List<object>();
 
-            p.Add("@DeletedBy"); p.Add(_currentUserAccessor.CurrentUser.ID);
-            p.Add("@DeleteID"); p.Add(id);
+            parameters.Add("@DeletedBy"); parameters.Add(_currentUserAccessor.CurrentUser.ID);
+            parameters.Add("@DeleteID"); parameters.Add(id);
 
-            return (s, p);
+            return (sql.ToString(), parameters);
         }
 
         public (string Sql, List<object> Parameters) GenerateResult(QueryDefinition query,
@@ -119,8 +118,7 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
 
         private string GenerateWhereClause()
         {
-            WhereBuilder b = new WhereBuilder(_query.FilterExpression, _parameters, _useIndexedParameters, this);
-            return b.GetSql();
+            return new WhereBuilder(_query.FilterExpression, _parameters, _useIndexedParameters, this).GetSql();
         }
 
         private string GenerateOrderBy()
@@ -179,7 +177,7 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
         /// <summary>
         /// The column that ties a row to its access types: the first column of the view.
         /// </summary>
-        private string IdColumn => _query.View.Columns.FirstOrDefault(c => c.Name.ToUpperInvariant() == "ID" || true).Name;
+        private string IdColumn => _query.View.Columns.FirstOrDefault().Name;
 
         private string GenerateFromJoinWhere(string select, bool count = false)
         {
@@ -227,14 +225,14 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
                 filterWhere = GenerateWhereClause();
             }
 
-            List<string> s = new List<string> { filterWhere, customWhere.ToString(), _query.CustomWhere };
+            List<string> whereParts = new List<string> { filterWhere, customWhere.ToString(), _query.CustomWhere };
 
-            if(s.Any(x => !string.IsNullOrEmpty(x)))
+            if(whereParts.Any(x => !string.IsNullOrEmpty(x)))
             {
-                sql.AppendLine("WHERE " + string.Join(" AND ", s.Where(x => !string.IsNullOrEmpty(x))));
+                sql.AppendLine("WHERE " + string.Join(" AND ", whereParts.Where(x => !string.IsNullOrEmpty(x))));
             }
 
-            // Find the column name for the "ID" column
+            // The column that ties a row to its access types
             // These are used below to format the ACL and EntAccessType stuff
             string idColumn = IdColumn;
 

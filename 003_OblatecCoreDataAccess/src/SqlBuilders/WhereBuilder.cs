@@ -76,7 +76,7 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
                         AddWhereContains(filter, sql);
                         break;
                     case "doesnotcontain":
-                        AddWhereWhereDoesNotContain(filter, sql);
+                        AddWhereDoesNotContain(filter, sql);
                         break;
                     case "endswith":
                         AddWhereEndsWith(filter, sql);
@@ -147,7 +147,7 @@ namespace Oblatec.Core.DataAccess.SqlBuilders
             AddParameter(filter.Field.Name, "%" + filter.Value + "%", sql);
         }
 
-        private void AddWhereWhereDoesNotContain(QueryDefinition.Filter filter, StringBuilder sql)
+        private void AddWhereDoesNotContain(QueryDefinition.Filter filter, StringBuilder sql)
         {
             sql.Append(GetField(filter.Field) + " NOT LIKE ");
             AddParameter(filter.Field.Name, "%" + filter.Value + "%", sql);

@@ -149,8 +149,8 @@ namespace Oblatec.Core.DataAccess.Model.CodeGen
         }
 
         /// <summary>
-        /// Each pair is (new, existing). The ALTER statements below use the existing column's
-        /// definition throughout; newCol is read only for its AllowNull flag.
+        /// Each pair is (the database's column, the model's column). The ALTER statements below use
+        /// the model's definition throughout; databaseCol is read only for its AllowNull flag.
         /// </summary>
         public string GenerateAlterColumns(List<Tuple<Datamodel.Column, Datamodel.Column>> differentColumns)
         {
@@ -158,55 +158,55 @@ namespace Oblatec.Core.DataAccess.Model.CodeGen
 
             foreach (var item in differentColumns)
             {
-                var newCol = item.Item1;
-                var existingCol = item.Item2;
+                var databaseCol = item.Item1;
+                var modelCol = item.Item2;
 
                 // The constraint name is built from the table group, name and column. For example,
                 // group Lab, table Sample and column Grade give DF_Lab_Sample_Grade. It is dropped
                 // first because SQL Server will not alter a column that still has a default bound
                 // to it.
-                string DF_Name = "DF_" + existingCol.Table.Group + "_" + existingCol.Table.Name + "_" + existingCol.Name;
+                string DF_Name = "DF_" + modelCol.Table.Group + "_" + modelCol.Table.Name + "_" + modelCol.Name;
 
                 sb.AppendLine("IF EXISTS(SELECT * FROM sys.objects WHERE type = 'D' AND name = '"+DF_Name+"')");
                 sb.AppendLine("BEGIN");
-                sb.AppendLine("ALTER TABLE " + existingCol.Table.FullName + " DROP CONSTRAINT " + DF_Name);
+                sb.AppendLine("ALTER TABLE " + modelCol.Table.FullName + " DROP CONSTRAINT " + DF_Name);
                 sb.AppendLine("END");
                 sb.AppendLine("SQL_STATEMENT_SEPARATOR");
 
-                // This runs when the column becomes NOT NULL: the model's column (existingCol) is
-                // NOT NULL and the database's (newCol) allows nulls. The rows that hold NULL are
-                // filled with UpgradeDefaultValue, or DefaultValue if that is empty, before the
+                // This runs when the column becomes NOT NULL: the model's column (modelCol) is
+                // NOT NULL and the database's (databaseCol) allows nulls. The rows that hold NULL
+                // are filled with UpgradeDefaultValue, or DefaultValue if that is empty, before the
                 // ALTER COLUMN; the other rows keep their values.
-                if (!existingCol.AllowNull && newCol.AllowNull)
+                if (!modelCol.AllowNull && databaseCol.AllowNull)
                 {
-                    var upgradeDefaultValue = string.IsNullOrEmpty(existingCol.UpgradeDefaultValue) ? existingCol.DefaultValue : existingCol.UpgradeDefaultValue;
-                    sb.AppendLine("UPDATE " + existingCol.Table.FullName + " SET " + existingCol.Name + " = " + upgradeDefaultValue + " WHERE " + existingCol.Name + " IS NULL");
+                    var upgradeDefaultValue = string.IsNullOrEmpty(modelCol.UpgradeDefaultValue) ? modelCol.DefaultValue : modelCol.UpgradeDefaultValue;
+                    sb.AppendLine("UPDATE " + modelCol.Table.FullName + " SET " + modelCol.Name + " = " + upgradeDefaultValue + " WHERE " + modelCol.Name + " IS NULL");
                     sb.AppendLine("SQL_STATEMENT_SEPARATOR");
                 }
 
-                sb.Append("ALTER TABLE " + existingCol.Table.FullName + " ALTER COLUMN " + existingCol.Name + " " + existingCol.SqlServerType);
-                if (!string.IsNullOrEmpty(existingCol.Size))
-                    sb.Append("(" + existingCol.Size + ")");
-                sb.AppendLine(" " + existingCol.AllowNullString);
+                sb.Append("ALTER TABLE " + modelCol.Table.FullName + " ALTER COLUMN " + modelCol.Name + " " + modelCol.SqlServerType);
+                if (!string.IsNullOrEmpty(modelCol.Size))
+                    sb.Append("(" + modelCol.Size + ")");
+                sb.AppendLine(" " + modelCol.AllowNullString);
 
                 // The default is re-added under the same DF_ name, so the drop above will find it
                 // on the next run.
-                if (!string.IsNullOrEmpty(existingCol.DefaultValue))
+                if (!string.IsNullOrEmpty(modelCol.DefaultValue))
                 {
                     sb.AppendLine("SQL_STATEMENT_SEPARATOR");
-                    sb.AppendLine("ALTER TABLE " + existingCol.Table.FullName + " ADD CONSTRAINT " + DF_Name + " DEFAULT " + existingCol.DefaultValue + " FOR " + existingCol.Name);
+                    sb.AppendLine("ALTER TABLE " + modelCol.Table.FullName + " ADD CONSTRAINT " + DF_Name + " DEFAULT " + modelCol.DefaultValue + " FOR " + modelCol.Name);
                 }
 
                 sb.AppendLine("SQL_STATEMENT_SEPARATOR");
 
-                if (existingCol.Table.DoAudit)
+                if (modelCol.Table.DoAudit)
                 {
-                    sb.AppL("IF EXISTS ( SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_SCHEMA = 'Audit' AND TABLE_NAME = '{0}' )", existingCol.Table.FullName);
+                    sb.AppL("IF EXISTS ( SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_SCHEMA = 'Audit' AND TABLE_NAME = '{0}' )", modelCol.Table.FullName);
                     sb.AppL("BEGIN");
                     
-                    sb.Append("ALTER TABLE Audit." + existingCol.Table.FullName + " ALTER COLUMN " + existingCol.Name + " " + existingCol.SqlServerType);
-                    if (!string.IsNullOrEmpty(existingCol.Size))
-                        sb.Append("(" + existingCol.Size + ")");
+                    sb.Append("ALTER TABLE Audit." + modelCol.Table.FullName + " ALTER COLUMN " + modelCol.Name + " " + modelCol.SqlServerType);
+                    if (!string.IsNullOrEmpty(modelCol.Size))
+                        sb.Append("(" + modelCol.Size + ")");
                     sb.AppendLine();
 
                     sb.AppendLine("END");
@@ -337,22 +337,22 @@ SQL_STATEMENT_SEPARATOR
 
         public string GenerateViews(List<Datamodel.View> views)
         {
-            var s = new StringBuilder();
+            var sb = new StringBuilder();
 
             // Each view is dropped and recreated, because CREATE VIEW must be alone in its batch.
-            foreach (var v in views)
+            foreach (var view in views)
             {
-                s.AppL("DROP VIEW IF EXISTS " + v.FullName);
-                s.AppL("SQL_STATEMENT_SEPARATOR");
+                sb.AppL("DROP VIEW IF EXISTS " + view.FullName);
+                sb.AppL("SQL_STATEMENT_SEPARATOR");
 
-                s.AppL("CREATE VIEW " + v.FullName + " AS " + v.SqlView);
-                s.AppL("SQL_STATEMENT_SEPARATOR");
+                sb.AppL("CREATE VIEW " + view.FullName + " AS " + view.SqlView);
+                sb.AppL("SQL_STATEMENT_SEPARATOR");
 
                 // Prevent duplicate views generation.
-                v.SqlView = null;
+                view.SqlView = null;
             }
 
-            return s.ToString();
+            return sb.ToString();
         }
 
         /// <summary>
