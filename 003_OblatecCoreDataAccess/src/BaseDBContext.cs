@@ -116,8 +116,7 @@ namespace Oblatec.Core.DataAccess
 
             // The cast works because DbSet<T> is an IQueryable<T> of a reference type, which
             // converts covariantly to IQueryable<object>.
-            IQueryable<object> dbSet = (IQueryable<object>)info.GetValue(this);
-            return dbSet;
+            return (IQueryable<object>)info.GetValue(this);
         }
 
         public void AddRow(dynamic row)

@@ -36,12 +36,12 @@ namespace Oblatec.Core.Infrastructure.UserManagement
                         RefreshProperties(user, db);
                     }
                 }
-                SetCachecList(users);
+                SetCachedList(users);
             }
             return users;
         }
 
-        void SetCachecList(List<DataAccess.User> users)
+        void SetCachedList(List<DataAccess.User> users)
         {
             _cache.Set(CACHE_KEY, users);
         }
@@ -107,7 +107,7 @@ namespace Oblatec.Core.Infrastructure.UserManagement
 
                 var users = GetCachedList();
                 users.Add(user);
-                SetCachecList(users);
+                SetCachedList(users);
             }
 
             return Find(user.ID);
@@ -186,7 +186,7 @@ namespace Oblatec.Core.Infrastructure.UserManagement
                 usercached.Type = dbuser.Type;
                 usercached.CustomerID = dbuser.CustomerID;
 
-                SetCachecList(users);
+                SetCachedList(users);
             }
 
             // The cached user takes the access rows again, as a move of department deletes some.
@@ -237,15 +237,15 @@ namespace Oblatec.Core.Infrastructure.UserManagement
             {
                 foreach (var userId in userIds)
                 {
-                    var u = users.FirstOrDefault(x => x.ID.Equals(userId, System.StringComparison.InvariantCultureIgnoreCase));
+                    var cachedUser = users.FirstOrDefault(x => x.ID.Equals(userId, System.StringComparison.InvariantCultureIgnoreCase));
                     var user = db.Users.FirstOrDefault(x => x.ID == userId.ToUpperInvariant());
                     RefreshProperties(user, db);
-                    users.Remove(u);
+                    users.Remove(cachedUser);
                     result.Add(user);
                     users.Add(user);
                 }
             }
-            SetCachecList(users);
+            SetCachedList(users);
             return result;
         }
 
