@@ -108,8 +108,7 @@ namespace Oblatec.Modules.DataUpload
                 // timed span.
                 context.SaveChanges();
             }
-            var t2 = DateTime.Now - t1;
-            EFMS = (int) t2.TotalMilliseconds;
+            EFMS = (int)(DateTime.Now - t1).TotalMilliseconds;
         }
 
         void TestADO_NET_Stmt(int nEntities)
@@ -203,9 +202,9 @@ ResultSetID) VALUES";
                 {
                     // The last batch takes only the remainder. With nEntities = 2500, the batches
                     // are 1000, 1000 and 500 rows.
-                    var nSteps = j + step > nEntities ? nEntities - j : step;
+                    var batchSize = j + step > nEntities ? nEntities - j : step;
 
-                    var vals = Enumerable.Range(j, nSteps).Select(i => $@"
+                    var vals = Enumerable.Range(j, batchSize).Select(i => $@"
 (
 'XADOS{i}',
 0,
@@ -239,9 +238,9 @@ ResultSetID) VALUES";
                     var dbArgs = new List<object>();
                     // This is the exclusive upper bound of the batch, clamped to nEntities. With
                     // nEntities = 300, the batches are 0..131, 132..263 and 264..299.
-                    var startIndex = j + step > nEntities ? nEntities : step + j;
+                    var endIndex = j + step > nEntities ? nEntities : step + j;
                     var vals = new List<string>();
-                    for (int i = j; i < startIndex; i++)
+                    for (int i = j; i < endIndex; i++)
                     {
                         dbArgs.AddRange(new List<object>()
                         {
@@ -275,7 +274,7 @@ ResultSetID) VALUES";
 
         public int EFMS { get; set; }
         /// <summary>
-        /// This is never assigned in the code shown and stays 0.
+        /// This is never assigned and stays 0.
         /// </summary>
         public int  ADONETMS { get; set; }
         public int ADONETMS_Multiple { get; private set; }

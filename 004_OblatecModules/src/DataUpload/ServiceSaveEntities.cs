@@ -297,7 +297,7 @@ namespace Oblatec.Modules.DataUpload
             if (entity.Table.IsUpdateable)
             {
                 // A body of exactly three properties carrying barcode or files is exempt from the
-                // version check. Three presumably means id, eClass and that one field, so
+                // version check. Three means id, eClass and that one field, so
                 // attaching a barcode or files needs no version, while any other partial update
                 // must send one.
                 if (json.Count != 3 || (json.GetValue("barcode", StringComparison.InvariantCultureIgnoreCase) == null && json.GetValue("files", StringComparison.InvariantCultureIgnoreCase) == null))
@@ -309,14 +309,14 @@ namespace Oblatec.Modules.DataUpload
                             $"The version must be provided to update this entity.",
                             $"Get the version through /api/query/entity/{entity.Table.Name}/{entity.ID}");
 
-                    var humiVersion = dbEntity.Value<int>("version");
+                    var dbVersion = dbEntity.Value<int>("version");
                     // Optimistic concurrency: the posted version must equal the stored one, so an
                     // update based on a stale read fails instead of overwriting newer changes. The
                     // version value itself is never taken from the JSON, because "version" is in
                     // IgnoreFields.
-                    if (version != humiVersion)
+                    if (version != dbVersion)
                         throw new UserMessageException(ErrorCode.VALIDATION_ILLEGAL_VALUE,
-                            $"The database entity version and updated entity version does not match: {humiVersion} != {version}",
+                            $"The database entity version and updated entity version does not match: {dbVersion} != {version}",
                             $"This is probably due to updates performed to the entity in the database after retrieval of the posted entity. Get the latest version through /api/query/entity/{entity.Table.Name}/{entity.ID}");
                 }
 
@@ -435,7 +435,7 @@ namespace Oblatec.Modules.DataUpload
             var generateNewIDs = entities
                 .Where(e => e.ID?.StartsWith('#') == true);
 
-            var groupedEntities = generateNewIDs.GroupBy(ks => ks.Table).Select(group => new CreatedIDs
+            var groupedEntities = generateNewIDs.GroupBy(e => e.Table).Select(group => new CreatedIDs
                 { EClass = group.Key.Name, Count = group.Count() });
 
             var createdIDs = _adapter.CreateIDs(groupedEntities.ToList());
@@ -519,8 +519,7 @@ namespace Oblatec.Modules.DataUpload
             if (table.FullName == "MD_User")
                 throw new UserMessageException(ErrorCode.VALIDATION_ILLEGAL_VALUE, "This entity cannot be inserted through /api/entity: " + table.Name);
 
-            var writeAccessScope = table.WriteAccessScope;
-            switch (writeAccessScope)
+            switch (table.WriteAccessScope)
             {
                 case "Admin":
                     if (!_currentUser.IsAdmin) throw new UserMessageException(ErrorCode.OBLATEC_PERMISSION_DENIED, "Only Admins can insert this entity: " + table.Name);
