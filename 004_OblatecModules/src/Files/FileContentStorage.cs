@@ -48,17 +48,17 @@ namespace Oblatec.Modules.Files
 
         public byte[] Get(string externalId)
         {
-            FileContent fcOut = _db.FileContents.FirstOrDefault(x => x.ID == externalId);
+            FileContent storedContent = _db.FileContents.FirstOrDefault(x => x.ID == externalId);
 
-            if (fcOut == null)
+            if (storedContent == null)
                 throw new UserMessageException(ErrorCode.NotFound, $"There is no record in the FileContent table with the requested ID: {externalId}");
 
             // Text rows are turned back into UTF-8 bytes, so Get returns bytes for both kinds of
             // row.
-            if (fcOut.IsBinary is false)
-                return System.Text.Encoding.UTF8.GetBytes(fcOut.TxtContent);
+            if (storedContent.IsBinary is false)
+                return System.Text.Encoding.UTF8.GetBytes(storedContent.TxtContent);
             else
-                return fcOut.BinContent;
+                return storedContent.BinContent;
         }
     }
 }

@@ -87,16 +87,16 @@ namespace Oblatec.Modules.Manager
                 }));
             }
 
-            using (var cbe = _dam.CreateEFContext())
+            using (var db = _dam.CreateEFContext())
             {
                 foreach(var newRole in newRoles)
                 {
-                    if (!cbe.RoleAccessMatrix.Any(r => r.Role == newRole.Role && r.UserID == newRole.UserID && r.ProjectID == newRole.ProjectID && r.DepartmentID == newRole.DepartmentID))
+                    if (!db.RoleAccessMatrix.Any(r => r.Role == newRole.Role && r.UserID == newRole.UserID && r.ProjectID == newRole.ProjectID && r.DepartmentID == newRole.DepartmentID))
                     {
-                        cbe.RoleAccessMatrix.Add(newRole);
+                        db.RoleAccessMatrix.Add(newRole);
                     }
                 }
-                cbe.SaveChanges();
+                db.SaveChanges();
             }
 
             _users.Refresh(userID);

@@ -31,15 +31,15 @@ namespace Oblatec.Modules.PnS
         public object Execute(List<RootSample> rootSamples)
         {
             this.rootSamples = rootSamples;
-            using (OblatecDBContext c = _dam.CreateEFContext())
+            using (OblatecDBContext db = _dam.CreateEFContext())
             {
                 List<string> sampleIDs = rootSamples.Select(rs =>  rs.ID).ToList();
-                foreach (RootSample i in rootSamples) {
-                    rootSampleIDs[i.ID] = i.ID;
+                foreach (RootSample rootSample in rootSamples) {
+                    rootSampleIDs[rootSample.ID] = rootSample.ID;
                 }
-                UpdateSamples(c, c.Samples.Where(s => sampleIDs.Contains(s.ID)).ToList());
+                UpdateSamples(db, db.Samples.Where(s => sampleIDs.Contains(s.ID)).ToList());
             
-                c.SaveChanges();
+                db.SaveChanges();
             }
             return "OK";
         }
